@@ -1,0 +1,142 @@
+using System;
+using System.Diagnostics;
+using System.Linq;
+using asInt	= System.Int32;
+using asUint = System.UInt32;
+using asLong	= System.Int64;
+using asUlong = System.UInt64;
+using asUchar	= System.Byte;
+using asChar	= System.Char;
+using asVoid	= System.Void;
+using asBool	= System.Boolean;
+using asString	= System.String;
+using dorritix.avd.imp;
+using asCGDIParam	= dorritix.avd.imp.EngineSchema.CGDIParam;
+using asCRect		= dorritix.avd.imp.EngineSchema.CRect;
+using asCCamera		= dorritix.avd.CCamera;
+namespace dorritix.avd
+{
+	public class FakeVideo
+	{
+		public delegate bool D_onStart();
+		public delegate void D_onStop();
+		public event D_onStart onStart;
+		public event D_onStop onStop;
+
+		/// <summary>
+		/// Filled in by the constructor, but fakeVideoCapturer_create registers the cb argument,
+		/// not this field; OnStart and OnStop fire only if the caller passes a struct wired to
+		/// them.
+		/// </summary>
+		AVDFakeVideo_Callback apiFakeCB;
+		
+		//create FakeCapturer
+		public FakeVideo()
+		{
+			apiFakeCB.onStart = OnStart;
+			apiFakeCB.onStop = OnStop;
+		}
+
+		~FakeVideo()
+		{
+			Trace.WriteLine(String.Format("~FakeVideo"));
+		}
+
+		public int fakeVideoCapturer_create(ref int videoCapturerHandle, asUint fourFormat, int isScreen, ref AVDFakeVideo_Callback cb)
+		{
+			return imp.CApi.avd_fakeVideoCapturer_create(ref videoCapturerHandle, fourFormat, isScreen, ref  cb);
+		}
+		//input raw
+		public int fakeVideoCapturer_inputCapturedFrame(int videoCapturerHandle, ulong timestamp_ns, uint format, int w, int h, byte[] data, int len, int rotation, bool mirror)
+		{
+			return imp.CApi.avd_fakeVideoCapturer_inputCapturedFrame(videoCapturerHandle, timestamp_ns, format,	w, h,	data, len, rotation,	mirror);
+		}
+		//input encoded
+		public int fakeVideoCapturer_inputEncodedFrame(int videoCapturerHandle, ulong timestamp_ns, int w, int h, byte[] sample, int sample_size)
+		{
+			return imp.CApi.avd_fakeVideoCapturer_inputEncodedFrame(videoCapturerHandle, timestamp_ns,	   w,    h,	sample,	sample_size);
+		}
+
+		public bool fakeVideoIsRunning(int videoCapturerHandle)
+		{
+			return imp.CApi.avd_fakeVideoisRunning(videoCapturerHandle);
+		}
+		/// <summary>
+		/// The handle is zeroed even when native destroy fails, so the caller cannot retry with the
+		/// same handle.
+		/// </summary>
+		public int fakeVideoCapturer_destory(ref int videoCapturerHandle)
+		{
+			int res = imp.CApi.avd_fakeVideoCapturer_destory(videoCapturerHandle);
+			videoCapturerHandle = 0;
+			return res;
+		}
+
+		//---功能方法
+		public int video_previewLocalCameraWithFakeCapturer(int videoHandle, ref CCamera fakeDevice, int videoCapturerHandle, int renderHandle)
+		{
+			return imp.CApi.avd_video_previewLocalCameraWithFakeCapturer(videoHandle, ref fakeDevice,	videoCapturerHandle, renderHandle);
+		}
+
+		public int video_publishLocalCameraWithFakeCapturer(int videoHandle, ref CCamera fakeDevice, int videoCapturerHandle)
+		{
+			return imp.CApi.avd_video_publishLocalCameraWithFakeCapturer(videoHandle, ref fakeDevice,	videoCapturerHandle);
+		}
+
+		/// <summary>
+		/// Fills [istart, istart+size) and stops at the buffer end instead of overrunning it; a
+		/// negative istart throws.
+		/// </summary>
+		public static void memset(byte[] buf, byte val, int size, int istart) {
+			int i, end = istart+size;
+			int bufSize = buf.Length;
+			if (end > bufSize) {
+				end = bufSize;
+			}
+			for (i=istart; i < end; i++) {
+				buf[i] = val;
+			}
+		}
+
+		/// <summary>
+		/// Copies only the low byte of each char, so it suits ASCII text only. The buffer is always
+		/// zero-terminated: "hello" into a 4-byte buffer gives 'h','e','l',0. An empty buffer
+		/// throws.
+		/// </summary>
+		public static void setString(byte[] buf, string str) 
+		{
+			int bufSize = buf.Length;
+			int size = str.Length;
+			int i;
+			if (bufSize <= size) {
+				size = bufSize - 1;
+			}
+			buf[size] = 0;
+			for (i=0; i < size; i++) {
+				buf[i] = (byte)str.ElementAt(i);
+			}
+		}
+		/*
+		 * YUV420P : YUV420planar YYYYYYYY UU VV
+		 * I420=YUV420P : YUV420planar YYYYYYYY UU VV => YYYYYYYY VV UU,
+		 * YUV420SP : YUV420SP YYYYYYYY VUVU
+		 * NV21=YUV420SP : YUV420SP YYYYYYYY VUVU
+		 * NV12 : YUV420SP YYYYYYYY UVUV
+		 */
+		public static int SizeOf(int w, int h)
+		{
+			// Size of a 4:2:0 frame: a full-resolution luma plane plus two chroma planes at half
+			// width and half height, rounded up. Example: 5x3 gives 15 + 3*2*2 = 27 bytes.
+			return ( w * h + (w+1)/2*((h+1)/2)*2 );
+		}
+
+		private bool OnStart() {
+			// With no handler attached, start reports false.
+			return (onStart != null) && onStart();
+		}
+		private void OnStop() {
+			if (onStop != null)
+				onStop();
+		}
+	}
+}
