@@ -208,9 +208,9 @@ namespace AVDTest
                 // configured as 1280x720 at most 20 fps, with H.264 and the hardware encoder.
                 IsEnabled = true;
                 isinitengined = true;
-                AVDEngine.instance().setOption(EngineOption.VIDEO_CODEC_NAME, "h264");
-                AVDEngine.instance().setOption(EngineOption.VIDEO_ENABLE_HWENCODER, "true");
-                AVDEngine.instance().setOption(EngineOption.CAMERA_QUALITY, "{\"width\":1280,\"height\":720,\"maxFPS\":20}");
+                AVDEngine.instance().setOption(EngineOption.eo_video_codec_priority, "h264");
+                AVDEngine.instance().setOption(EngineOption.eo_video_codec_hw_encode, "true");
+                AVDEngine.instance().setOption(EngineOption.eo_camera_capability_default, "{\"width\":1280,\"height\":720,\"maxFPS\":20}");
                 System.Windows.MessageBox.Show("初始化AVD引擎成功!");
             }
             else
@@ -314,7 +314,7 @@ namespace AVDTest
 
             // The option value is a string. issubAuto is also compared as the text "false" in
             // Audio_onMicrophoneStatusNotify, so the two places must use the same spelling.
-            room.setOption(RoomOption.AUTO_SUBPUB_VIDEO, issubAuto);
+            room.setOption(RoomOption.ro_audio_auto_subscribe, issubAuto);
             room.onJoinResult += new Room.D_onJoinResult(Room_onJoinResult);
 
             // Every module is obtained from the same room instance. The device wrappers are then
@@ -526,7 +526,7 @@ namespace AVDTest
         private void Audio_onMicrophoneStatusNotify(DeviceStatus status, string userId)
         {
             Trace.WriteLine(string.Format("Main--麦克风状态更改：{0} {1}", userId, status));
-            if (DeviceStatus.DEVICE_ON == status)
+            if (DeviceStatus.ds_published == status)
             {
                 // Audio from a user whose microphone turns on is selected for export as 16000 Hz
                 // mono. The data arrives in Audioexport_audioStreamOut.
@@ -538,9 +538,9 @@ namespace AVDTest
             if (issubAuto == "false")
             {
                 if (musers.getSelfUser().userId == userId) return;
-                if (DeviceStatus.DEVICE_ON == status)
+                if (DeviceStatus.ds_published == status)
                     maudio.subscribeAudioAsync(userId);
-                else if (DeviceStatus.DEVICE_OFF == status)
+                else if (DeviceStatus.ds_ready == status)
                     maudio.unsubscribeAudioAsync(userId);
             }
             else
@@ -684,7 +684,7 @@ namespace AVDTest
             {
                 currec = new RecordInfo();
                 currec.initUserInfo(roomId, mvideo.getOwnerId(deviceId));
-                currec.fileType = MediaFileType.MPEG;
+                currec.fileType = MediaFileType.mt_mp4;
                 // The name is written into a 64-byte UTF-8 field. The last argument is passed as
                 // true.
                 currec.name = Utils.StrToUtf8ByteArray("rec_" + roomId + "_" + mvideo.getOwnerId(deviceId), 64, true);
@@ -714,7 +714,7 @@ namespace AVDTest
             // and the quality is set to Wonderful.
             mvideo.attachRender(deviceId, render1);
             mvideo.setVideoBitrate(deviceId, 1000000, 1200000);
-            mvideo.changeSubscribedVideoQuality(deviceId, VideoQuality.Wonderful);
+            mvideo.changeSubscribedVideoQuality(deviceId, VideoQuality.quality_high);
             Trace.WriteLine(string.Format("Main--本地视频打开：{0} {1}", deviceId, result));
         }
 

@@ -189,7 +189,7 @@ namespace dorritix.avd
             // send audio and video.
             roomInfo.maxAudio = maxAttendee;
             roomInfo.maxVideo = maxAttendee;
-            roomInfo.roomMode = (uint)RoomMode.DEFAULT;
+            roomInfo.roomMode = (uint)RoomMode.rm_mcu;
             roomInfo.roomId = roomId;
 
             //callback

@@ -286,7 +286,7 @@ namespace dorritix.avd
         public Int32 input_level;
         public Int32 output_level;
         public Int32 count;
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = Util.MAX_USER_ID_LENGTH * 16)]
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = Utils.Max_UserId * 16)]
         public char[] userids;
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 16)]
         public Int32[] levels;
@@ -388,9 +388,9 @@ namespace dorritix.avd
     /// </summary>
     public struct User
     {
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = Util.MAX_USER_ID_LENGTH)]
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = Utils.Max_UserId)]
         public string userId;
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = Util.MAX_USER_NAME_LENGTH)]
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = Utils.Max_UserName)]
         public byte[] userName;
         [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 128)]
         public string userData;
@@ -400,7 +400,7 @@ namespace dorritix.avd
 
     public struct TUserId
     {
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = Util.MAX_USER_ID_LENGTH)]
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = Utils.Max_UserId)]
         public string userId;
     }
 
@@ -417,9 +417,9 @@ namespace dorritix.avd
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
         public byte[] roomTopic;		//主题
 
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = Util.MAX_USER_ID_LENGTH)]
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = Utils.Max_UserId)]
         public string ownerId;			//创建人ID
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = Util.MAX_USER_ID_LENGTH)]
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = Utils.Max_UserId)]
         public string hostId;			//主持人ID
 
         [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 16)]
@@ -446,7 +446,7 @@ namespace dorritix.avd
         public string local_address;
         [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 64)]
         public string remote_address;
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = Util.MAX_STRING_32)]
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = Utils.Max_StringEnum)]
         public string transport_type;
     }
 
@@ -473,9 +473,9 @@ namespace dorritix.avd
         /// first.
         /// </summary>
         private NetworkStats netstats;
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = Util.MAX_STRING_32)]
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = Utils.Max_StringEnum)]
         public string media_type;
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = Util.MAX_STRING_32)]
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = Utils.Max_StringEnum)]
         public string codec_name;
         public Int32 audio_input_level;
         public Int32 audio_output_level;
@@ -494,7 +494,7 @@ namespace dorritix.avd
         public uint timestamp;
         [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 40)]
         public string fromId;
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = Util.MAX_USER_NAME_LENGTH)]
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = Utils.Max_UserName)]
         public byte[] fromName;
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 1024)]
         public byte[] message;

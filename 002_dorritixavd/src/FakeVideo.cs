@@ -7,12 +7,9 @@ using asLong	= System.Int64;
 using asUlong = System.UInt64;
 using asUchar	= System.Byte;
 using asChar	= System.Char;
-using asVoid	= System.Void;
 using asBool	= System.Boolean;
 using asString	= System.String;
 using dorritix.avd.imp;
-using asCGDIParam	= dorritix.avd.imp.EngineSchema.CGDIParam;
-using asCRect		= dorritix.avd.imp.EngineSchema.CRect;
 using asCCamera		= dorritix.avd.CCamera;
 namespace dorritix.avd
 {

@@ -5,11 +5,9 @@ using asLong	= System.Int64;
 using asUlong	= System.UInt64;
 using asUchar	= System.Byte;
 using asChar	= System.Char;
-using asVoid	= System.Void;
 using asBool	= System.Boolean;
 using asString	= System.String;
 using asNInt = System.IntPtr;
-using asMulti = dorritix.avd.imp.ReadWrite.SMultiChat.CTX_MULTI;
 
 namespace dorritix.avd
 {

@@ -93,7 +93,7 @@ namespace dorritix.avd
         /// <summary>
         /// 设置录制设备
         /// </summary>
-        public int setRecordedAudio(AudioRecordedType recordedAudio)
+        public int setRecordedAudio(RecordAudioType recordedAudio)
         {
             this.checkStatus();
             Trace.WriteLine(String.Format("MScreenRecorder bitRate：{0}", recordedAudio));

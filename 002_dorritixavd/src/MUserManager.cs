@@ -133,7 +133,7 @@ namespace dorritix.avd
                 return new List<User>();
             }
             User[] users = new User[count];
-            int ret = CApi.avd_usermanager_getParticipants(handle,0,ref count,ref users);
+            int ret = CApi.avd_usermanager_getParticipants(handle,0,ref count,users);
             // A non-zero return or an empty result gives an empty list instead of partially filled
             // entries.
             if (ret != 0 || count <= 0)

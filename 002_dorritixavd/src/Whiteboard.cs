@@ -28,6 +28,8 @@ namespace dorritix.avd
         public UInt32 parentid;
         /** 是否显示白板工具栏*/
         public bool toolbar;
+        /** 是否使用工具栏图片*/
+        public bool usetoolbarimg;
         public TColor clr;
 
         /// <summary>

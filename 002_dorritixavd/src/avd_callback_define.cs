@@ -8,6 +8,9 @@ namespace dorritix.avd
     [System.Runtime.InteropServices.UnmanagedFunctionPointer(System.Runtime.InteropServices.CallingConvention.Cdecl)]
     public delegate void onInitResult(int result);
 
+    [System.Runtime.InteropServices.UnmanagedFunctionPointer(System.Runtime.InteropServices.CallingConvention.Cdecl)]
+    public delegate void onUninitResult(int result);
+
     /// <summary>
     /// Cdecl must match the native engine's calling convention, or the stack is corrupted on every
     /// callback. Any delegate instance handed to native code must be kept referenced for as long as
@@ -50,6 +53,12 @@ namespace dorritix.avd
 
     [System.Runtime.InteropServices.UnmanagedFunctionPointer(System.Runtime.InteropServices.CallingConvention.Cdecl)]
     public delegate void onCreateUserRecord(uint callId, int result, ref RecordInfo info);
+
+    [System.Runtime.InteropServices.UnmanagedFunctionPointer(System.Runtime.InteropServices.CallingConvention.Cdecl)]
+    public delegate void onSelectMedia4Record(uint callId, int result, string recordId, string selectedVideo_deviceId);
+
+    [System.Runtime.InteropServices.UnmanagedFunctionPointer(System.Runtime.InteropServices.CallingConvention.Cdecl)]
+    public delegate void onStopRecord(uint callId, int result, string recordId);
 
     [System.Runtime.InteropServices.UnmanagedFunctionPointer(System.Runtime.InteropServices.CallingConvention.Cdecl)]
     public delegate void onDeleteRecord(uint callId, int result, string recordId);

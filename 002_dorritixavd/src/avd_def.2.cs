@@ -102,11 +102,11 @@ namespace dorritix.avd
     {
         public uint status;
 
-        public bool hasMicrophone(){ return (0!= (status& (uint)Status.HAS_MICROPHONE));}
-        public bool hasCamera(){ return (0!= (status& (uint)Status.HAS_CAMERA));}
-        public bool isMicrophoneOn(){ return (0!= (status& (uint)Status.MICROPHONE_ON));}
-        public bool isCameraOn(){ return (0!= (status& (uint)Status.CAMERA_ON));}
-        public bool isScreenOn(){ return (0!= (status& (uint)Status.SCREEN_ON));}
+        public bool hasMicrophone(){ return (0!= (status& (uint)Status.microphone_has));}
+        public bool hasCamera(){ return (0!= (status& (uint)Status.camera_has));}
+        public bool isMicrophoneOn(){ return (0!= (status& (uint)Status.microphone_on));}
+        public bool isCameraOn(){ return (0!= (status& (uint)Status.camera_on));}
+        public bool isScreenOn(){ return (0!= (status& (uint)Status.screen_on));}
 
         /// <summary>
         /// OR-ing keeps other flags, so setting several flags in a row builds up the set.

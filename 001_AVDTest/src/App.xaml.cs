@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace AVDTest
+{
+    public partial class App : Application
+    {
+    }
+}
