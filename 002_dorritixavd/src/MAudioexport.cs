@@ -39,12 +39,15 @@ namespace dorritix.avd
         }
 
         /// <summary>
-        /// The finalizer stops the export through the handle still held, so the handle must not
-        /// have been released by then.
+        /// The finalizer stops the export only while the handle is still held: once clearNative
+        /// has zeroed it, stopExport would throw, and a finalizer must not throw.
         /// </summary>
         ~MAudioexport()
         {
-            stopExport();
+            if (this.handle != 0)
+            {
+                stopExport();
+            }
             System.Diagnostics.Trace.WriteLine($"~MAudioexport handle：{this.handle}");
         }
 
