@@ -233,9 +233,8 @@ namespace dorritix.avd
             {
                 count = (uint)all_max_item;
             }
-            // Pages are always fetched in ascending order, once_max_item at a time, whatever value
-            // is passed in latest.
-            List<cMessage> list = getPublicHistoryMessageInner(true, bi, (uint)once_max_item);
+            // Pages are fetched in the order latest asks for, once_max_item at a time.
+            List<cMessage> list = getPublicHistoryMessageInner(latest, bi, (uint)once_max_item);
             result_count = list.Count();
             // If the first page already holds enough, it is cut to count. For example, with count
             // 5 and a page of 20, 15 entries are removed.
@@ -251,7 +250,7 @@ namespace dorritix.avd
             // Paging stops when a page comes back empty or when the records fetched reach count.
             while(result_count > 0 && bi - beginIndex < count)
             {
-                List<cMessage> temp = getPublicHistoryMessageInner(true, bi, (uint)once_max_item);
+                List<cMessage> temp = getPublicHistoryMessageInner(latest, bi, (uint)once_max_item);
                 result_count = temp.Count();
                 bi += (uint)result_count;
 
@@ -295,7 +294,7 @@ namespace dorritix.avd
 
             // This works the same way as the public history paging, limited to the conversation
             // with userId.
-            List<cMessage> list = getPrivateHistoryMessageInner(userId, true, bi, (uint)once_max_item);
+            List<cMessage> list = getPrivateHistoryMessageInner(userId, latest, bi, (uint)once_max_item);
             result_count = list.Count();
             if (result_count > count)
             {
@@ -307,7 +306,7 @@ namespace dorritix.avd
             // An empty page ends the loop, so a short history returns fewer than count records.
             while (result_count > 0 && bi - beginIndex < count)
             {
-                List<cMessage> temp = getPrivateHistoryMessageInner(userId, true, bi, (uint)once_max_item);
+                List<cMessage> temp = getPrivateHistoryMessageInner(userId, latest, bi, (uint)once_max_item);
                 result_count = temp.Count();
                 bi += (uint)result_count;
                 

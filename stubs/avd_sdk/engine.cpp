@@ -44,7 +44,7 @@ static const std::map<int, std::string> ErrorMessages = {
     {ErrNotSupportResolution, "resolution not supported"},
 };
 
-void releaseAll() {} // rooms and modules: none are kept yet
+void releaseAll(); // room.cpp: room handles and their modules
 
 } // namespace avd
 

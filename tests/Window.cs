@@ -1,0 +1,112 @@
+using System;
+using System.Collections.Generic;
+using dorritix.avd;
+
+namespace AVDTest.Tests
+{
+    /// <summary>
+    /// The room side of MainWindow: its module fields, built in ButtonJoinRoom_Click's order, with
+    /// Room_onJoinResult's reads kept for the tests; Leave makes ButtonLeaveRoom_Click's calls.
+    /// </summary>
+    sealed class Window : IDisposable
+    {
+        public string roomId;
+        public Room room;
+        public MUserManager musers;
+        public MAudioexport maudioexport;
+        public MVideo mvideo;
+        public MAudio maudio;
+        public MChat mchat;
+        public MScreen mscreen;
+        public MLocalrecord mlocal;
+        public MWhiteBoard mwhite;
+        public MScreenRecorder screenRecorder;
+        public MVideoDevice videoDevice;
+        public MAudioDevice audioDevice;
+        public string issubAuto = "true";
+        public User rtsp_user = new User();
+
+        public readonly List<int> joinResults = new List<int>();
+        public List<Device> micphoins;
+        public List<Camera> cams;
+        public List<CameraCapability> dda;
+        public List<User> users;
+        public List<Camera> campubs;
+
+        public static AVDEngine Engine()
+        {
+            AVDEngine.instance().initAsync("https://avd.example", "key", "secret");
+            return AVDEngine.instance();
+        }
+
+        /// ButtonScheduleRoom_Click with a new room id.
+        public static string ScheduleRoom()
+        {
+            string roomId = Guid.NewGuid().ToString("N");
+            Engine().scheduleRoomAsync("testroom", "回音会议", "1fdfdfd", roomId, "demo_host", "", "1234", "demo_host", 4);
+            return roomId;
+        }
+
+        public static Window Join(string roomId = null, string userId = "test_001", string userName = "用户1", Action<Window> beforeJoin = null)
+        {
+            var w = new Window();
+            w.roomId = roomId ?? ScheduleRoom();
+            w.room = Room.obtain(w.roomId);
+            w.room.setOption(RoomOption.ro_audio_auto_subscribe, w.issubAuto);
+            w.room.onJoinResult += w.Room_onJoinResult;
+            w.mvideo = MVideo.getVideo(w.room);
+            w.maudio = MAudio.getAudio(w.room);
+            w.mchat = MChat.getChat(w.room);
+            w.mscreen = MScreen.getScreen(w.room);
+            w.musers = MUserManager.getUserManager(w.room);
+            w.mlocal = MLocalrecord.getMlocalRecoard(w.room);
+            w.mwhite = MWhiteBoard.getWhiteboard(w.room);
+            w.maudioexport = MAudioexport.getAudioexport(w.room);
+            w.screenRecorder = new MScreenRecorder();
+            w.videoDevice = new MVideoDevice(w.mvideo.getMvideoHandle());
+            w.audioDevice = new MAudioDevice(w.maudio.getAudioHandle());
+            w.room.enableStats(true);
+            if (beforeJoin != null) beforeJoin(w);
+            w.room.joinAsync(userId, userName, "");
+            return w;
+        }
+
+        void Room_onJoinResult(int result)
+        {
+            joinResults.Add(result);
+            if (0 != result) return;
+            micphoins = audioDevice.getLocalMicrophones();
+            cams = videoDevice.getLocalCameras();
+            if (cams.Count > 0) dda = videoDevice.getCameraCapabilities(cams[0].videodevice.device.id);
+            users = musers.getParticipants();
+            campubs = mvideo.getPublishedCameras();
+        }
+
+        /// ButtonRtspInvite_Click
+        public int RtspInvite()
+        {
+            rtsp_user.userId = "rtsp_user1";
+            rtsp_user.userName = Utils.StrToUtf8ByteArray("rtsp_user1", 32, true);
+            return AVDOutgoing.instance().createOutgoingUser(roomId, ref rtsp_user, "rtsp://camera.invalid:554/stream", "admin", "", "");
+        }
+
+        /// ButtonLeaveRoom_Click
+        public void Leave()
+        {
+            if (null == room) return;
+            videoDevice.clearNative();
+            audioDevice.clearNative();
+            if (null != rtsp_user.userId)
+            {
+                AVDOutgoing.instance().destoryOutgoingUser(roomId, rtsp_user.userId, "");
+                rtsp_user.userId = null;
+            }
+            foreach (Whiteboard wb in mwhite.getWhiteBoards()) mwhite.removeBoard(wb.boardId);
+            room.leave();
+            Room.destoryRoom(room);
+            room = null;
+        }
+
+        public void Dispose() { Leave(); }
+    }
+}
