@@ -271,6 +271,7 @@ namespace AVDTest
             // uninit runs after the handlers are removed, so no init or room callback reaches a
             // closed window.
             AVDEngine.instance().uninit();
+            if (null != fs) fs.Close();
         }
         #endregion
 
@@ -529,7 +530,9 @@ namespace AVDTest
             if (DeviceStatus.ds_published == status)
             {
                 // Audio from a user whose microphone turns on is selected for export as 16000 Hz
-                // mono. The data arrives in Audioexport_audioStreamOut.
+                // mono. The data arrives in Audioexport_audioStreamOut, which appends it to fs,
+                // opened here before the first export.
+                if (null == fs) fs = new FileStream("AudioExport.pcm", FileMode.Create);
                 int re = maudioexport.selectUser4Export(userId, 16000, 1);
             }
 
@@ -1031,11 +1034,13 @@ namespace AVDTest
         private void Button_status(object sender, RoutedEventArgs e)
         {
             RoomStats rs = room.getRoomStats();
+            Trace.WriteLine(string.Format("Main--房间状态：sent {0} received {1} {2}", rs.netstats.bytes_sent, rs.netstats.bytes_received, rs.transport_type));
 
             List<Camera> cams = mvideo.getPublishedCameras();
             foreach (Camera cam in cams)
             {
                 MediaStats mss = room.getMediaStats(cam.videodevice.device.id);
+                Trace.WriteLine(string.Format("Main--媒体状态：{0} {1} {2} {3}x{4}@{5}", cam.videodevice.device.id, mss.media_type, mss.codec_name, mss.frame_width, mss.frame_height, mss.frame_rate));
             }
         }
 

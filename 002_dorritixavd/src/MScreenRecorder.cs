@@ -188,8 +188,8 @@ namespace dorritix.avd
             for (int i = 0; i < size&&i<100; i++)
             {
                 // Entry i is at the buffer start plus i * wsize; e.g. with a 200-byte struct entry
-                // 3 is at offset 600. The (int) cast assumes 32-bit addresses.
-                CScreenWindow ctmp = (CScreenWindow)Marshal.PtrToStructure((IntPtr)((int)ptrs[0]+i*wsize), typeof(CScreenWindow));
+                // 3 is at offset 600. The offset is added to the IntPtr itself, as MVideoDevice does.
+                CScreenWindow ctmp = (CScreenWindow)Marshal.PtrToStructure((IntPtr)(ptrs[0]+i*wsize), typeof(CScreenWindow));
                 ScreenWindow cinfo = new ScreenWindow();
                 MVideo.converCScreenWindowToSCrrenWnd(ctmp,ref cinfo);
                 scrnswls.Add(cinfo);

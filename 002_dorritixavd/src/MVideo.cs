@@ -121,12 +121,12 @@ namespace dorritix.avd
         }
 
         /// <summary>
-        /// Decodes the whole buffer, so trailing zero padding from a fixed-size native field stays
-        /// in the returned string.
+        /// Decodes up to the first zero byte, as Utils.GetUtf8String does, so the zero padding of
+        /// a fixed-size native field does not stay in the returned string.
         /// </summary>
         public static string GetDefaultString(byte[] utf8String)
         {
-            string str = System.Text.Encoding.UTF8.GetString(utf8String);
+            string str = Utils.GetUtf8String(utf8String);
 
             return str;
         }

@@ -177,12 +177,12 @@ namespace dorritix.avd
         }
 
         /// <summary>
-        /// Decodes the whole fixed buffer, so trailing zero bytes remain in the result as NUL
-        /// characters; callers comparing ids may need to trim them.
+        /// Decodes up to the first zero byte, as Utils.GetUtf8String does, so the zero padding of
+        /// the fixed buffer does not stay in board ids, owner ids and titles.
         /// </summary>
         public static string GetDefaultString(byte[] utf8String)
         {
-            string str = Encoding.UTF8.GetString(utf8String);
+            string str = Utils.GetUtf8String(utf8String);
             return str;
         }
 
