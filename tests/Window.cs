@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using dorritix.avd;
 
 namespace AVDTest.Tests
@@ -23,8 +24,10 @@ namespace AVDTest.Tests
         public MScreenRecorder screenRecorder;
         public MVideoDevice videoDevice;
         public MAudioDevice audioDevice;
-        public string issubAuto = "true";
+        public string issubAuto;
         public User rtsp_user = new User();
+        public Stream fs;
+        public readonly List<string> exported = new List<string>();
 
         public readonly List<int> joinResults = new List<int>();
         public List<Device> micphoins;
@@ -47,9 +50,10 @@ namespace AVDTest.Tests
             return roomId;
         }
 
-        public static Window Join(string roomId = null, string userId = "test_001", string userName = "用户1", Action<Window> beforeJoin = null)
+        public static Window Join(string roomId = null, string userId = "test_001", string userName = "用户1", string issubAuto = "true")
         {
             var w = new Window();
+            w.issubAuto = issubAuto;
             w.roomId = roomId ?? ScheduleRoom();
             w.room = Room.obtain(w.roomId);
             w.room.setOption(RoomOption.ro_audio_auto_subscribe, w.issubAuto);
@@ -66,7 +70,8 @@ namespace AVDTest.Tests
             w.videoDevice = new MVideoDevice(w.mvideo.getMvideoHandle());
             w.audioDevice = new MAudioDevice(w.maudio.getAudioHandle());
             w.room.enableStats(true);
-            if (beforeJoin != null) beforeJoin(w);
+            w.maudioexport.onAudioStreamOut += w.Audioexport_audioStreamOut;
+            w.maudio.onMicrophoneStatusNotify += w.Audio_onMicrophoneStatusNotify;
             w.room.joinAsync(userId, userName, "");
             return w;
         }
@@ -80,6 +85,27 @@ namespace AVDTest.Tests
             if (cams.Count > 0) dda = videoDevice.getCameraCapabilities(cams[0].videodevice.device.id);
             users = musers.getParticipants();
             campubs = mvideo.getPublishedCameras();
+        }
+
+        void Audio_onMicrophoneStatusNotify(DeviceStatus status, string userId)
+        {
+            if (DeviceStatus.ds_published == status)
+            {
+                if (null == fs) fs = new MemoryStream();
+                maudioexport.selectUser4Export(userId, 16000, 1);
+            }
+            if (issubAuto == "false")
+            {
+                if (musers.getSelfUser().userId == userId) return;
+                if (DeviceStatus.ds_published == status) maudio.subscribeAudioAsync(userId);
+                else if (DeviceStatus.ds_ready == status) maudio.unsubscribeAudioAsync(userId);
+            }
+        }
+
+        void Audioexport_audioStreamOut(string userId, ulong timestamp_ns, int sampleRate, int channels, byte[] data, uint len)
+        {
+            exported.Add(string.Format("{0} {1} {2} {3}", userId, sampleRate, channels, len));
+            fs.Write(data, 0, (int)len);
         }
 
         /// ButtonRtspInvite_Click
