@@ -26,6 +26,10 @@ namespace AVDTest.Tests
         public MAudioDevice audioDevice;
         public string issubAuto;
         public User rtsp_user = new User();
+        public VideoRender render1 = VideoRender.createRender((IntPtr)1);
+        public VideoRender render2 = VideoRender.createRender((IntPtr)2);
+        public Camera _came = new Camera();
+        public readonly List<string> calls = new List<string>(); // what the video handlers called, with the results
         public Stream fs;
         public readonly List<string> exported = new List<string>();
 
@@ -72,6 +76,11 @@ namespace AVDTest.Tests
             w.room.enableStats(true);
             w.maudioexport.onAudioStreamOut += w.Audioexport_audioStreamOut;
             w.maudio.onMicrophoneStatusNotify += w.Audio_onMicrophoneStatusNotify;
+            w.mvideo.onPublishCameraNotify += w.Video_onPublishCameraNotify;
+            w.mvideo.onUnpublishCameraNotify += w.Video_onUnpublishCameraNotify;
+            w.mvideo.onSubscribeResult += w.Video_onSubscribeResult;
+            w.mvideo.onPublishLocalResult += w.Video_onPublishLocalResult;
+            w.mvideo.onUnpublishLocalResult += w.Video_onUnpublishLocalResult;
             w.room.joinAsync(userId, userName, "");
             return w;
         }
@@ -106,6 +115,48 @@ namespace AVDTest.Tests
         {
             exported.Add(string.Format("{0} {1} {2} {3}", userId, sampleRate, channels, len));
             fs.Write(data, 0, (int)len);
+        }
+
+        void Video_onPublishCameraNotify(ref Camera from)
+        {
+            _came = from;
+            if (!mvideo.isSelfDevice(from.videodevice.device.id))
+                calls.Add("subscribe " + from.videodevice.device.id + " " + mvideo.subscribeAsync(from.videodevice.device.id));
+        }
+
+        void Video_onUnpublishCameraNotify(ref Camera from)
+        {
+            if (mvideo.isSelfDevice(from.videodevice.device.id)) return;
+            calls.Add("detach render2 " + mvideo.detachRender(render2));
+            mvideo.unsubscribeAsync(from.videodevice.device.id);
+        }
+
+        void Video_onSubscribeResult(int result, string deviceId)
+        {
+            calls.Add("subscribed " + deviceId + " " + result);
+            if (null == mvideo) return;
+            calls.Add("attach " + deviceId + " render2 " + mvideo.attachRender(deviceId, render2));
+        }
+
+        void Video_onPublishLocalResult(int result, string deviceId)
+        {
+            calls.Add("attach " + deviceId + " render1 " + mvideo.attachRender(deviceId, render1));
+            calls.Add("bitrate " + mvideo.setVideoBitrate(deviceId, 1000000, 1200000));
+            calls.Add("quality " + mvideo.changeSubscribedVideoQuality(deviceId, VideoQuality.quality_high));
+        }
+
+        void Video_onUnpublishLocalResult(int result, string deviceId)
+        {
+            calls.Add("detach render1 " + mvideo.detachRender(render1));
+        }
+
+        /// ButtonPublishLocalCamera_Click
+        public int PublishLocalCamera()
+        {
+            List<Camera> cams = videoDevice.getLocalCameras();
+            Camera camera = cams[0];
+            camera.videodevice.description = "fddfdfdfdf辅导费大方点";
+            return mvideo.publishLocalCameraWithDeviceAsync(camera);
         }
 
         /// ButtonRtspInvite_Click
