@@ -31,6 +31,8 @@ namespace AVDTest.Tests
         public Camera _came = new Camera();
         public readonly List<string> calls = new List<string>(); // what the video handlers called, with the results
         public Stream fs;
+        public bool _is_exist_whitebaord = false;
+        public Whiteboard g_wb = new Whiteboard();
         public readonly List<string> exported = new List<string>();
 
         public readonly List<int> joinResults = new List<int>();
@@ -159,6 +161,50 @@ namespace AVDTest.Tests
             return mvideo.publishLocalCameraWithDeviceAsync(camera);
         }
 
+        /// Button_createboard
+        public void CreateBoard()
+        {
+            if (_is_exist_whitebaord) return;
+            List<Whiteboard> wbs = mwhite.getWhiteBoards();
+            for (int i = 0; i < wbs.Count; ++i)
+            {
+                if (wbs[i].ownId == musers.getSelfUserId())
+                {
+                    mwhite.shareBoard(wbs[i].boardId);
+                    _is_exist_whitebaord = true;
+                    return;
+                }
+            }
+            Whiteboard wb = getWbinfo("");
+            mwhite.createBoard(wb);
+            mwhite.shareBoard(wb.boardId);
+            mwhite.attachBoard(wb.boardId, wb.wndid);
+            _is_exist_whitebaord = true;
+        }
+
+        /// getWbinfo, with a 400x300 win3 whose handle is 3
+        Whiteboard getWbinfo(string filepathbk)
+        {
+            g_wb.Init();
+            g_wb.usetoolbarimg = true;
+            if (!string.IsNullOrEmpty(filepathbk)) g_wb.filenamebkg = filepathbk;
+            g_wb.title = "XXX" + "白板";
+            g_wb.width = 400;
+            g_wb.height = 300;
+            g_wb.ownId = musers.getSelfUser().userId;
+            g_wb.parentid = 3;
+            g_wb.clr.setColor(115, 115, 115, 200);
+            g_wb.boardId = Guid.NewGuid().ToString();
+            return g_wb;
+        }
+
+        /// RemoveWhiteBoard (Button_stopboard)
+        public void RemoveWhiteBoard()
+        {
+            foreach (Whiteboard wb in mwhite.getWhiteBoards()) mwhite.removeBoard(wb.boardId);
+            _is_exist_whitebaord = false;
+        }
+
         /// ButtonRtspInvite_Click
         public int RtspInvite()
         {
@@ -178,7 +224,7 @@ namespace AVDTest.Tests
                 AVDOutgoing.instance().destoryOutgoingUser(roomId, rtsp_user.userId, "");
                 rtsp_user.userId = null;
             }
-            foreach (Whiteboard wb in mwhite.getWhiteBoards()) mwhite.removeBoard(wb.boardId);
+            RemoveWhiteBoard();
             room.leave();
             Room.destoryRoom(room);
             room = null;
