@@ -7,7 +7,7 @@
 
 namespace avd {
 
-static Client* audioClient(int h) { Module* m = module(h, KAudio); return m ? client(m->room) : nullptr; }
+static Client* audioClient(int h) { return clientOf(h, KAudio); }
 
 // Turns a member's microphone on or off and tells every participant; with ro_audio_auto_subscribe
 // "true", the others subscribe to a microphone that turns on.
@@ -44,14 +44,7 @@ AVD_API int avd_audio_init(int roomHandle, AudioCallback* cb, int* handle)
 
 AVD_API int avd_audio_uninit(int h) { AVD_GUARD; return dropModule(h, KAudio); }
 
-// The joined self of an audio module, or null (ret says why).
-static Member* self(int h, ScheduledRoom** room, int* ret)
-{
-    Client* c = audioClient(h);
-    *ret = !c ? ErrNotInitialized : !c->joined ? ErrWrongStatus : Ok;
-    *room = roomOf(c);
-    return *ret == Ok ? member(*room, selfId(c)) : nullptr;
-}
+static Member* self(int h, ScheduledRoom** room, int* ret) { return joinedSelf(audioClient(h), room, ret); }
 
 static int microphone(int h, bool on)
 {
@@ -192,9 +185,9 @@ static std::vector<std::string> subscribed(int h)
 
 static int userAt(const std::vector<std::string>& ids, uint32_t index, TUserId* id)
 {
-    if (!id) return ErrInvalidArg;
-    putStr(id->userId, sizeof id->userId, index < ids.size() ? ids[index] : "");
-    return index < ids.size() ? Ok : ErrNotFound;
+    std::vector<TUserId> all(ids.size());
+    for (size_t i = 0; i < ids.size(); ++i) putStr(all[i].userId, sizeof all[i].userId, ids[i]);
+    return itemAt(all, index, id);
 }
 
 AVD_API uint32_t avd_audio_getPubAudioUsersCount(int h) { AVD_GUARD; return (uint32_t)publishers(h).size(); }

@@ -365,6 +365,9 @@ void putOut(uint8_t* buf, uint32_t* len, const std::string& s);
 int64_t nowMs();
 
 Client* client(int h);
+Client* clientOf(int moduleHandle, Kind kind); // the room handle a module was made for, or null
+// The joined self of a client, or null; ret says why not (1002 no client, 1015 not joined).
+Member* joinedSelf(Client* c, ScheduledRoom** room, int* ret);
 ScheduledRoom* roomOf(const Client* c); // the scheduled room of a room handle, or null
 Module* module(int h, Kind kind);
 int moduleOf(int roomHandle, Kind kind); // the handle of the module of that kind made for a room handle, or 0
@@ -392,7 +395,19 @@ template <class F> void eachModule(const std::string& roomId, const std::string&
         if (Module* m = module(mh, kind)) fn(mh, *m);
     });
 }
-void leaveRoom(int h, Client& c); // unpublishes the user's devices, drops the member, tells the others
+void leaveRoom(int h, Client& c); // removeMember for the client's user
+// Unpublishes a member's devices, turns its microphone off, drops it and tells the others.
+void removeMember(ScheduledRoom& r, const std::string& userId);
+int attachRender(Client* c, const std::string& deviceId, int render);
+int detachRender(Client* c, int render);
+int detachDevice(Client* c, const std::string& deviceId); // every render showing it
+// Copies item index of a list the stand-in built, or a zeroed one (1011).
+template <class T> int itemAt(const std::vector<T>& all, uint32_t index, T* out)
+{
+    if (!out) return ErrInvalidArg;
+    *out = index < all.size() ? all[index] : T{};
+    return index < all.size() ? Ok : ErrNotFound;
+}
 void unpublishAll(const std::string& roomId, const std::string& userId); // cameras and screens
 void unpublishScreens(const std::string& roomId, const std::string& userId);
 void setMicrophone(ScheduledRoom& r, Member& m, bool on);

@@ -4,7 +4,7 @@
 
 using namespace avd;
 
-static Client* chatClient(int h) { Module* m = module(h, KChat); return m ? client(m->room) : nullptr; }
+static Client* chatClient(int h) { return clientOf(h, KChat); }
 
 static std::string pairKey(const std::string& a, const std::string& b) { return a < b ? a + "\n" + b : b + "\n" + a; }
 

@@ -63,16 +63,7 @@ AVD_API int avd_outgoing_destoryOutgoingUser(uint32_t* callId, const char* roomI
     ScheduledRoom* r = it == e.rooms.end() ? nullptr : &it->second;
     Member* m = member(r, str(userId));
     int result = m && m->outgoing ? Ok : ErrNotFound;
-    if (result == Ok) {
-        unpublishAll(str(roomId), str(userId));
-        m = member(r, str(userId));
-        if (m->micOn) setMicrophone(*r, *m, false);
-        User u = userOf(*r, *m);
-        r->members.erase(r->members.begin() + (m - &r->members[0]));
-        eachModule(str(roomId), "", KUserManager, [&](int mh, Module& um) {
-            if (um.um.onUserLeaveNotify) um.um.onUserLeaveNotify(mh, &u);
-        });
-    }
+    if (result == Ok) removeMember(*r, str(userId));
     if (e.outgoingCb.onDestoryOutgoingUser) e.outgoingCb.onDestoryOutgoingUser(*callId, result, str(roomId).c_str(), str(userId).c_str(), str(address).c_str());
     return Ok;
 }

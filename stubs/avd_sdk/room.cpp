@@ -18,6 +18,19 @@ Client* client(int h)
     return it == engine().clients.end() ? nullptr : &it->second;
 }
 
+Client* clientOf(int moduleHandle, Kind kind)
+{
+    Module* m = module(moduleHandle, kind);
+    return m ? client(m->room) : nullptr;
+}
+
+Member* joinedSelf(Client* c, ScheduledRoom** room, int* ret)
+{
+    *ret = !c ? ErrNotInitialized : !c->joined ? ErrWrongStatus : Ok;
+    *room = roomOf(c);
+    return *ret == Ok ? member(*room, selfId(c)) : nullptr;
+}
+
 ScheduledRoom* roomOf(const Client* c)
 {
     if (!c) return nullptr;
@@ -110,21 +123,24 @@ int dropModule(int h, Kind kind)
     return Ok;
 }
 
+void removeMember(ScheduledRoom& r, const std::string& userId)
+{
+    std::string roomId = getStr(r.info.roomId, sizeof r.info.roomId);
+    unpublishAll(roomId, userId);
+    Member* m = member(&r, userId);
+    if (!m) return;
+    if (m->micOn) setMicrophone(r, *m, false);
+    m = member(&r, userId);
+    User u = userOf(r, *m);
+    r.members.erase(r.members.begin() + (m - &r.members[0]));
+    eachModule(roomId, userId, KUserManager, [&](int mh, Module& um) {
+        if (um.um.onUserLeaveNotify) um.um.onUserLeaveNotify(mh, &u);
+    });
+}
+
 void leaveRoom(int h, Client& c)
 {
-    ScheduledRoom* r = roomOf(&c);
-    std::string id = selfId(&c);
-    if (r) {
-        unpublishAll(c.roomId, id);
-        if (Member* m = member(r, id)) {
-            if (m->micOn) setMicrophone(*r, *m, false);
-            User u = userOf(*r, *m);
-            r->members.erase(r->members.begin() + (m - &r->members[0]));
-            eachModule(c.roomId, id, KUserManager, [&](int mh, Module& um) {
-                if (um.um.onUserLeaveNotify) um.um.onUserLeaveNotify(mh, &u);
-            });
-        }
-    }
+    if (ScheduledRoom* r = roomOf(&c)) removeMember(*r, selfId(&c));
     c.joined = false;
     c.subscribedAudio.clear();
     c.subscribedCameras.clear();
@@ -247,15 +263,7 @@ AVD_API int avd_room_kickoutUser(int h, int reason, const char* userId)
         leaveRoom(kh, k);
         if (k.cb.onLeaveIndication) k.cb.onLeaveIndication(kh, reason, from.c_str());
     });
-    if (!found) { // an outgoing user
-        Member* m = member(r, str(userId));
-        unpublishAll(c->roomId, str(userId));
-        User u = userOf(*r, *m);
-        r->members.erase(r->members.begin() + (m - &r->members[0]));
-        eachModule(c->roomId, "", KUserManager, [&](int mh, Module& um) {
-            if (um.um.onUserLeaveNotify) um.um.onUserLeaveNotify(mh, &u);
-        });
-    }
+    if (!found) removeMember(*r, str(userId)); // an outgoing user
     return Ok;
 }
 
@@ -403,7 +411,7 @@ AVD_API int avd_room_getOption2(int h, int type, uint8_t* value, uint32_t* len)
 
 ///////////////////////////// usermanager
 
-static Client* umClient(int h) { Module* m = module(h, KUserManager); return m ? client(m->room) : nullptr; }
+static Client* umClient(int h) { return clientOf(h, KUserManager); }
 
 AVD_API int avd_usermanager_init(int roomHandle, UserManagerCallback* cb, int* handle)
 {
@@ -415,14 +423,7 @@ AVD_API int avd_usermanager_init(int roomHandle, UserManagerCallback* cb, int* h
 
 AVD_API int avd_usermanager_uninit(int h) { AVD_GUARD; return dropModule(h, KUserManager); }
 
-// The joined self of a user manager, or null (ret says why).
-static Member* selfMember(int h, ScheduledRoom** room, int* ret)
-{
-    Client* c = umClient(h);
-    *ret = !c ? ErrNotInitialized : !c->joined ? ErrWrongStatus : Ok;
-    *room = roomOf(c);
-    return *ret == Ok ? member(*room, selfId(c)) : nullptr;
-}
+static Member* selfMember(int h, ScheduledRoom** room, int* ret) { return joinedSelf(umClient(h), room, ret); }
 
 static void tellUsers(int h, void (*tell)(int mh, Module& um, User* u, const std::string& from), User* u)
 {

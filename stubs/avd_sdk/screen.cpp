@@ -62,7 +62,7 @@ void unpublishScreens(const std::string& roomId, const std::string& userId)
 
 using namespace avd;
 
-static Client* screenClient(int h) { Module* m = module(h, KScreen); return m ? client(m->room) : nullptr; }
+static Client* screenClient(int h) { return clientOf(h, KScreen); }
 
 AVD_API int avd_screen_init(int roomHandle, ScreenCallback* cb, int* handle)
 {
@@ -155,49 +155,19 @@ static std::vector<CScreenWindow> screens(int h, bool subscribedOnly)
     return wins;
 }
 
-static int windowAt(const std::vector<CScreenWindow>& wins, uint32_t index, CScreenWindow* out)
-{
-    if (!out) return ErrInvalidArg;
-    *out = index < wins.size() ? wins[index] : CScreenWindow{};
-    return index < wins.size() ? Ok : ErrNotFound;
-}
-
 AVD_API int avd_screen_getPublishedScreenCount(int h) { AVD_GUARD; return (int)screens(h, false).size(); }
 
-AVD_API int avd_screen_getPublishedScreen(int h, uint32_t index, CScreenWindow* win) { AVD_GUARD; return windowAt(screens(h, false), index, win); }
+AVD_API int avd_screen_getPublishedScreen(int h, uint32_t index, CScreenWindow* win) { AVD_GUARD; return itemAt(screens(h, false), index, win); }
 
 AVD_API int avd_screen_getSubscribedScreenCount(int h) { AVD_GUARD; return (int)screens(h, true).size(); }
 
-AVD_API int avd_screen_getSubscribedScreen(int h, uint32_t index, CScreenWindow* win) { AVD_GUARD; return windowAt(screens(h, true), index, win); }
+AVD_API int avd_screen_getSubscribedScreen(int h, uint32_t index, CScreenWindow* win) { AVD_GUARD; return itemAt(screens(h, true), index, win); }
 
-AVD_API int avd_screen_attachRender(int h, const char* id, int render)
-{
-    AVD_GUARD;
-    Client* c = screenClient(h);
-    if (!c) return ErrNotInitialized;
-    if (!engine().renders.count(render)) return ErrInvalidArg;
-    c->renders[render] = str(id);
-    return Ok;
-}
+AVD_API int avd_screen_attachRender(int h, const char* id, int render) { AVD_GUARD; return attachRender(screenClient(h), str(id), render); }
 
-AVD_API int avd_screen_detachRender(int h, int render)
-{
-    AVD_GUARD;
-    Client* c = screenClient(h);
-    if (!c) return ErrNotInitialized;
-    return c->renders.erase(render) ? Ok : ErrNotFound;
-}
+AVD_API int avd_screen_detachRender(int h, int render) { AVD_GUARD; return detachRender(screenClient(h), render); }
 
-AVD_API int avd_screen_detachRenderWithDeviceId(int h, const char* id)
-{
-    AVD_GUARD;
-    Client* c = screenClient(h);
-    if (!c) return ErrNotInitialized;
-    size_t before = c->renders.size();
-    for (auto it = c->renders.begin(); it != c->renders.end();)
-        it = it->second == str(id) ? c->renders.erase(it) : std::next(it);
-    return c->renders.size() < before ? Ok : ErrNotFound;
-}
+AVD_API int avd_screen_detachRenderWithDeviceId(int h, const char* id) { AVD_GUARD; return detachDevice(screenClient(h), str(id)); }
 
 AVD_API uint32_t avd_screen_getScreenWindowCount(int h) { AVD_GUARD; return screenClient(h) ? 2 : 0; }
 
@@ -207,7 +177,7 @@ AVD_API int avd_screen_getScreenWindow(int h, uint32_t index, CScreenWindow* win
     if (!screenClient(h)) return ErrNotInitialized;
     std::vector<CScreenWindow> all;
     for (const LocalScreen& s : Screens) all.push_back(windowOf(s));
-    return windowAt(all, index, win);
+    return itemAt(all, index, win);
 }
 
 // wins points to the pointer of a block the caller made; size is set to the screens written.

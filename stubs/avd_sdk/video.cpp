@@ -112,11 +112,34 @@ void publishOutgoingCamera(ScheduledRoom& r, Member& m)
     publish(r, getStr(m.user.userId, sizeof m.user.userId), outgoingCamera(m), 0);
 }
 
+int attachRender(Client* c, const std::string& id, int render)
+{
+    if (!c) return ErrNotInitialized;
+    if (!engine().renders.count(render)) return ErrInvalidArg;
+    c->renders[render] = id;
+    return Ok;
+}
+
+int detachRender(Client* c, int render)
+{
+    if (!c) return ErrNotInitialized;
+    return c->renders.erase(render) ? Ok : ErrNotFound;
+}
+
+int detachDevice(Client* c, const std::string& id)
+{
+    if (!c) return ErrNotInitialized;
+    size_t before = c->renders.size();
+    for (auto it = c->renders.begin(); it != c->renders.end();)
+        it = it->second == id ? c->renders.erase(it) : std::next(it);
+    return c->renders.size() < before ? Ok : ErrNotFound;
+}
+
 } // namespace avd
 
 using namespace avd;
 
-static Client* videoClient(int h) { Module* m = module(h, KVideo); return m ? client(m->room) : nullptr; }
+static Client* videoClient(int h) { return clientOf(h, KVideo); }
 
 AVD_API int avd_video_init(int roomHandle, VideoCallback* cb, int* handle)
 {
@@ -128,25 +151,17 @@ AVD_API int avd_video_init(int roomHandle, VideoCallback* cb, int* handle)
 
 AVD_API int avd_video_uninit(int h) { AVD_GUARD; return dropModule(h, KVideo); }
 
-static int attach(Client* c, const std::string& id, int render)
-{
-    if (!c) return ErrNotInitialized;
-    if (!engine().renders.count(render)) return ErrInvalidArg;
-    c->renders[render] = id;
-    return Ok;
-}
-
 AVD_API int avd_video_previewLocalCamera(int h, int render)
 {
     AVD_GUARD;
     Client* c = videoClient(h);
-    return attach(c, c ? c->defaultCamera : "", render);
+    return attachRender(c, c ? c->defaultCamera : "", render);
 }
 
 AVD_API int avd_video_previewLocalCameraWithDeviceId(int h, const char* id, int render)
 {
     AVD_GUARD;
-    return attach(videoClient(h), str(id), render);
+    return attachRender(videoClient(h), str(id), render);
 }
 
 static int startCapturer(int capturer)
@@ -162,7 +177,7 @@ AVD_API int avd_video_previewLocalCameraWithFakeCapturer(int h, CCamera* fake, i
     AVD_GUARD;
     Client* c = videoClient(h);
     if (!fake) return ErrInvalidArg;
-    int ret = attach(c, deviceId(fake->videodevice), render);
+    int ret = attachRender(c, deviceId(fake->videodevice), render);
     return ret == Ok ? startCapturer(capturer) : ret;
 }
 
@@ -278,13 +293,6 @@ AVD_API int avd_video_changeSubscribedVideoQuality(int h, const char* id, int qu
     return knownCamera(c, str(id)) && (quality == 1 || quality == 2 || quality == 4) ? Ok : ErrInvalidArg;
 }
 
-static int cameraAt(const std::vector<CCamera>& cams, uint32_t index, CCamera* out)
-{
-    if (!out) return ErrInvalidArg;
-    *out = index < cams.size() ? cams[index] : CCamera{};
-    return index < cams.size() ? Ok : ErrNotFound;
-}
-
 static std::vector<CCamera> publishedCameras(int h)
 {
     std::vector<CCamera> cams;
@@ -305,11 +313,11 @@ static std::vector<CCamera> subscribedCameras(int h)
 
 AVD_API uint32_t avd_video_getPublishedCameraCount(int h) { AVD_GUARD; return (uint32_t)publishedCameras(h).size(); }
 
-AVD_API int avd_video_getPublishedCamera(int h, uint32_t index, CCamera* cam) { AVD_GUARD; return cameraAt(publishedCameras(h), index, cam); }
+AVD_API int avd_video_getPublishedCamera(int h, uint32_t index, CCamera* cam) { AVD_GUARD; return itemAt(publishedCameras(h), index, cam); }
 
 AVD_API uint32_t avd_video_getSubscribedCameraCount(int h) { AVD_GUARD; return (uint32_t)subscribedCameras(h).size(); }
 
-AVD_API int avd_video_getSubscribedCamera(int h, uint32_t index, CCamera* cam) { AVD_GUARD; return cameraAt(subscribedCameras(h), index, cam); }
+AVD_API int avd_video_getSubscribedCamera(int h, uint32_t index, CCamera* cam) { AVD_GUARD; return itemAt(subscribedCameras(h), index, cam); }
 
 AVD_API int avd_video_switchLocalCamera(int h, const char* fromId, const char* toId)
 {
@@ -369,26 +377,11 @@ AVD_API int avd_switch_mirror(int h)
     return Ok;
 }
 
-AVD_API int avd_video_attachRender(int h, const char* id, int render) { AVD_GUARD; return attach(videoClient(h), str(id), render); }
+AVD_API int avd_video_attachRender(int h, const char* id, int render) { AVD_GUARD; return attachRender(videoClient(h), str(id), render); }
 
-AVD_API int avd_video_detachRender(int h, int render)
-{
-    AVD_GUARD;
-    Client* c = videoClient(h);
-    if (!c) return ErrNotInitialized;
-    return c->renders.erase(render) ? Ok : ErrNotFound;
-}
+AVD_API int avd_video_detachRender(int h, int render) { AVD_GUARD; return detachRender(videoClient(h), render); }
 
-AVD_API int avd_video_detachRenderWithDeviceId(int h, const char* id)
-{
-    AVD_GUARD;
-    Client* c = videoClient(h);
-    if (!c) return ErrNotInitialized;
-    size_t before = c->renders.size();
-    for (auto it = c->renders.begin(); it != c->renders.end();)
-        it = it->second == str(id) ? c->renders.erase(it) : std::next(it);
-    return c->renders.size() < before ? Ok : ErrNotFound;
-}
+AVD_API int avd_video_detachRenderWithDeviceId(int h, const char* id) { AVD_GUARD; return detachDevice(videoClient(h), str(id)); }
 
 AVD_API cbool avd_video_isCameraPublished(int h, const char* id) { AVD_GUARD; return published(roomOf(videoClient(h)), str(id)) != nullptr; }
 
@@ -413,7 +406,7 @@ AVD_API int avd_room_getMediaStats(int h, const char* id, MediaStats* stats)
 
 ///////////////////////////// video devices
 
-static Client* vdevClient(int h) { Module* m = module(h, KVideoDevice); return m ? client(m->room) : nullptr; }
+static Client* vdevClient(int h) { return clientOf(h, KVideoDevice); }
 
 AVD_API int avd_videodevice_init(int videoHandle, VideoDeviceCallback* cb, int* handle)
 {
@@ -441,7 +434,7 @@ AVD_API int avd_videodevice_getLocalCamera(int h, uint32_t index, CCamera* cam)
         cams.push_back(cameraOf(l));
         if (published(roomOf(c), l.id)) cams.back().videodevice.device.status = ds_published;
     }
-    return cameraAt(cams, index, cam);
+    return itemAt(cams, index, cam);
 }
 
 AVD_API uint32_t avd_videodevice_getCameraCapabilitiesCount(int h, const char* id)

@@ -4,7 +4,7 @@
 
 using namespace avd;
 
-static Client* wbClient(int h) { Module* m = module(h, KWhiteboard); return m ? client(m->room) : nullptr; }
+static Client* wbClient(int h) { return clientOf(h, KWhiteboard); }
 
 static Board* board(ScheduledRoom* r, const std::string& id)
 {
@@ -113,19 +113,12 @@ static std::vector<TWhiteboard> boards(int h, bool sharedOnly)
     return all;
 }
 
-static int boardAt(const std::vector<TWhiteboard>& all, uint32_t index, TWhiteboard* out)
-{
-    if (!out) return ErrInvalidArg;
-    *out = index < all.size() ? all[index] : TWhiteboard{};
-    return index < all.size() ? Ok : ErrNotFound;
-}
-
 AVD_API uint32_t avd_getWhiteBoardCount(int h) { AVD_GUARD; return (uint32_t)boards(h, false).size(); }
 
-AVD_API int avd_getWhiteBoard(int h, uint32_t index, TWhiteboard* wb) { AVD_GUARD; return boardAt(boards(h, false), index, wb); }
+AVD_API int avd_getWhiteBoard(int h, uint32_t index, TWhiteboard* wb) { AVD_GUARD; return itemAt(boards(h, false), index, wb); }
 
 AVD_API uint32_t avd_getSharedWhiteCount(int h) { AVD_GUARD; return (uint32_t)boards(h, true).size(); }
 
-AVD_API int avd_getSharedWhiteBoard(int h, uint32_t index, TWhiteboard* wb) { AVD_GUARD; return boardAt(boards(h, true), index, wb); }
+AVD_API int avd_getSharedWhiteBoard(int h, uint32_t index, TWhiteboard* wb) { AVD_GUARD; return itemAt(boards(h, true), index, wb); }
 
 AVD_API int avd_redrawall(int h) { AVD_GUARD; return module(h, KWhiteboard) ? Ok : ErrNotInitialized; }
