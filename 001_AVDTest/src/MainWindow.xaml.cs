@@ -714,7 +714,7 @@ namespace AVDTest
         {
             Trace.WriteLine(string.Format("Main--是自己的视频，显示在1中"));
             // Local video goes to render1. The video bitrate is set to 1,000,000 and 1,200,000,
-            // and the quality is set to Wonderful.
+            // and the quality is set to quality_high.
             mvideo.attachRender(deviceId, render1);
             mvideo.setVideoBitrate(deviceId, 1000000, 1200000);
             mvideo.changeSubscribedVideoQuality(deviceId, VideoQuality.quality_high);
