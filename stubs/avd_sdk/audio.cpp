@@ -279,10 +279,7 @@ AVD_API int avd_audiodevice_init(int audioHandle, AudioDeviceCallback* cb, int* 
 {
     AVD_GUARD;
     Module* a = module(audioHandle, KAudio);
-    if (!handle) return ErrInvalidArg;
-    *handle = 0;
-    if (!a) return ErrNotInitialized;
-    int ret = newModule(a->room, KAudioDevice, handle);
+    int ret = newModule(a ? a->room : 0, KAudioDevice, handle);
     if (ret == Ok && cb) engine().modules[*handle].adev = *cb;
     return ret;
 }

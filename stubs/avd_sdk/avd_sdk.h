@@ -363,6 +363,13 @@ inline std::string str(const char* s) { return s ? std::string(s) : std::string(
 // Writes s into a caller's buffer of *len bytes and sets *len to the bytes written.
 void putOut(uint8_t* buf, uint32_t* len, const std::string& s);
 int64_t nowMs();
+// Writes the value kept under key into a caller's buffer, or "" when there is none (1011).
+template <class K> int putValue(const std::map<K, std::string>& m, const K& key, uint8_t* buf, uint32_t* len)
+{
+    auto it = m.find(key);
+    putOut(buf, len, it == m.end() ? "" : it->second);
+    return it == m.end() ? ErrNotFound : Ok;
+}
 
 Client* client(int h);
 Client* clientOf(int moduleHandle, Kind kind); // the room handle a module was made for, or null

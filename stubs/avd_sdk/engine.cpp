@@ -115,10 +115,7 @@ AVD_API int avd_engine_setOption2(int type, const char* value)
 AVD_API int avd_engine_getOption2(int type, uint8_t* buff, uint32_t* len)
 {
     AVD_GUARD;
-    auto it = engine().options.find(type);
-    if (it == engine().options.end()) { putOut(buff, len, ""); return ErrNotFound; }
-    putOut(buff, len, it->second);
-    return Ok;
+    return putValue(engine().options, type, buff, len);
 }
 
 AVD_API int avd_engine_scheduleRoom(uint32_t* callId, RoomInfo* info)

@@ -287,10 +287,8 @@ AVD_API int avd_room_getAppData(int h, const char* key, uint8_t* value, uint32_t
 {
     AVD_GUARD;
     ScheduledRoom* r = roomOf(client(h));
-    auto it = r ? r->appData.find(str(key)) : std::map<std::string, std::string>::iterator();
-    if (!r || it == r->appData.end()) { putOut(value, len, ""); return r ? ErrNotFound : ErrNotInitialized; }
-    putOut(value, len, it->second);
-    return Ok;
+    if (!r) { putOut(value, len, ""); return ErrNotInitialized; }
+    return putValue(r->appData, str(key), value, len);
 }
 
 AVD_API int avd_room_updateAppData(int h, const char* key, const char* value)
@@ -403,10 +401,8 @@ AVD_API int avd_room_getOption2(int h, int type, uint8_t* value, uint32_t* len)
 {
     AVD_GUARD;
     Client* c = client(h);
-    auto it = c ? c->options.find(type) : std::map<int, std::string>::iterator();
-    if (!c || it == c->options.end()) { putOut(value, len, ""); return c ? ErrNotFound : ErrNotInitialized; }
-    putOut(value, len, it->second);
-    return Ok;
+    if (!c) { putOut(value, len, ""); return ErrNotInitialized; }
+    return putValue(c->options, type, value, len);
 }
 
 ///////////////////////////// usermanager

@@ -412,10 +412,7 @@ AVD_API int avd_videodevice_init(int videoHandle, VideoDeviceCallback* cb, int* 
 {
     AVD_GUARD;
     Module* v = module(videoHandle, KVideo);
-    if (!handle) return ErrInvalidArg;
-    *handle = 0;
-    if (!v) return ErrNotInitialized;
-    int ret = newModule(v->room, KVideoDevice, handle);
+    int ret = newModule(v ? v->room : 0, KVideoDevice, handle);
     if (ret == Ok && cb) engine().modules[*handle].vdev = *cb;
     return ret;
 }
