@@ -50,6 +50,8 @@ namespace AVDTest.Tests
                 Assert.Equal(25, w.mchat.getPublicHistoryMessage(false, 0, 100).Count);
                 var tail = w.mchat.getPublicHistoryMessage(true, 22, 10);
                 Assert.Equal(new[] { "22hello 你们好！", "23hello 你们好！", "24hello 你们好！" }, tail.Select(m => m.message));
+                // 一页多于 20 条：缓冲先加大
+                Assert.Equal("24hello 你们好！", w.mchat.getPublicHistoryMessageInner(true, 0, 25)[24].message);
             }
         }
 
@@ -74,6 +76,8 @@ namespace AVDTest.Tests
                 Assert.Equal(ErrorCode.Err_Not_Found, w.mchat.sendPrivateMessage("x", "nobody"));
                 var list = w.mchat.getPrivateHistoryMessage("rtsp_user1", true, 0, 10);
                 Assert.Equal("只给你", list.Single().message);
+                w.mchat.sendPrivateMessage("第二条", "rtsp_user1");
+                Assert.Equal("第二条|只给你", string.Join("|", w.mchat.getPrivateHistoryMessage("rtsp_user1", false, 0, 10).Select(m => m.message)));
                 Assert.Empty(w.mchat.getPublicHistoryMessage(true, 0, 10));
             }
         }

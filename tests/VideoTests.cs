@@ -198,6 +198,17 @@ namespace AVDTest.Tests
                 Assert.Equal(0, fakeVideoHandle);
                 Assert.Empty(w.mvideo.getPublishedCameras());
                 GC.KeepAlive(fakback);
+
+                // 回调结构留空时，FakeVideo 的 onStart、onStop 事件触发
+                FakeVideo byEvents = new FakeVideo();
+                byEvents.onStart += () => { events.Add("event start"); return true; };
+                byEvents.onStop += () => events.Add("event stop");
+                AVDFakeVideo_Callback empty = new AVDFakeVideo_Callback();
+                byEvents.fakeVideoCapturer_create(ref fakeVideoHandle, VideoFormat.FOURCC_I420, 0, ref empty);
+                byEvents.video_publishLocalCameraWithFakeCapturer(w.mvideo.getMvideoHandle(), ref fakeCame, fakeVideoHandle);
+                byEvents.fakeVideoCapturer_destory(ref fakeVideoHandle);
+                Assert.Equal(new[] { "start", "stop", "event start", "event stop" }, events);
+                GC.KeepAlive(byEvents);
             }
         }
 

@@ -140,10 +140,16 @@ namespace AVDTest
             AvdAppKey = accesskey.Text;
             AvdAppSecret = secretkey.Text;
 
-            // Created only on the first init. isinitengined blocks any repeat.
+            // Made again on each click that isinitengined lets through. The engine handlers of an
+            // earlier click, after a failed init, are removed first, so each callback runs once.
             fakeVideoModule = new FakeVideo();
 
             AVDEngine engine = AVDEngine.instance();
+            engine.onInitResult -= new onInitResult(Engine_onInitResult);
+            engine.onScheduleRoomResult -= new onScheduleRoomResult(Engine_onScheduleRoomResult);
+            engine.onGetRoomResult -= new onGetRoomResult(Engine_onGetRoomResult);
+            engine.onCancelRoomResult -= new onCancelRoomResult(Engine_onCancelRoomResult);
+            engine.onGetUsersCountResult -= new onGetUsersCountResult(Engine_onGetUsersCountResult);
             engine.onInitResult += new onInitResult(Engine_onInitResult);
             engine.onScheduleRoomResult += new onScheduleRoomResult(Engine_onScheduleRoomResult);
             engine.onGetRoomResult += new onGetRoomResult(Engine_onGetRoomResult);
@@ -217,10 +223,13 @@ namespace AVDTest
             {
                 isinitengined = false;
                 AVDEngine engine = AVDEngine.instance();
-                // A failed init result starts another initAsync with the same server and keys.
-                // Each further failure repeats this.
-                bool re = engine.initAsync(AvdServerUrl, AvdAppKey, AvdAppSecret) == 0;
-                if (!re) { }
+                // A failed init result is shown. Another initAsync with the same server and keys
+                // starts only when the user asks for it.
+                if (MessageBoxResult.Yes == System.Windows.MessageBox.Show(string.Format("初始化AVD引擎失败：{0}，是否重试？", result), "AVDTest", MessageBoxButton.YesNo))
+                {
+                    bool re = engine.initAsync(AvdServerUrl, AvdAppKey, AvdAppSecret) == 0;
+                    if (!re) { }
+                }
             }
             Trace.WriteLine(string.Format("Main--Engine_onInitResult：{0}", result)); 
         }
@@ -448,6 +457,8 @@ namespace AVDTest
                 //leaveAsync delays callback，so event callbacks can not use after leaved.
 
                 room.leave();
+                // The next join adds this handler to the singleton again.
+                AVDOutgoing.instance().onCreateOutgoingUser -= new onCreateOutgoingUser(Outgoing_onCreateOutgoingUser);
 
                 // The room is destroyed only after leave. The module fields are then nulled, so
                 // the button handlers that check for null return early.
@@ -461,6 +472,8 @@ namespace AVDTest
                 mchat = null;
                 mscreen = null;
                 maudioexport = null;
+                mlocal = null;
+                mwhite = null;
             }
         }
 
@@ -860,11 +873,12 @@ namespace AVDTest
             if (null == mvideo) return;
 
             List<Camera> cams = videoDevice.getLocalCameras();
+            // With no local camera there is nothing to publish.
+            if (0 == cams.Count) return;
 
             Camera camera = new Camera();
             camera.Init();
-            // cams[0] replaces the camera that was just initialised. An empty camera list throws
-            // at this index.
+            // cams[0] replaces the camera that was just initialised.
             camera = cams[0];
             // The description is set on the copy that gets published, not on the device list.
             camera.videodevice.description = "fddfdfdfdf辅导费大方点";
@@ -928,6 +942,7 @@ namespace AVDTest
 
         private void ButtonSubAudio_Click(object sender, RoutedEventArgs e)
         {
+            if (null == maudio) return;
             uint puscount = maudio.getPubAudioUsersCount();
             uint subcount = maudio.getSubAudioUsersCount();
             List<TUserId> dis1 = maudio.getPubAudioUsers();
@@ -943,6 +958,7 @@ namespace AVDTest
 
         private void ButtonUnSubAudio_Click(object sender, RoutedEventArgs e)
         {
+            if (null == maudio) return;
             uint puscount = maudio.getPubAudioUsersCount();
             uint subcount = maudio.getSubAudioUsersCount();
             List<TUserId> dis1 = maudio.getPubAudioUsers();
@@ -967,6 +983,7 @@ namespace AVDTest
 
         private void Record_click(object sender, RoutedEventArgs e)
         {
+            if (null == mlocal) return;
             // The first click starts a local recording of _came's video together with all audio,
             // under recordid. The next click stops every recorder.
             if (!startRecord)
@@ -995,6 +1012,7 @@ namespace AVDTest
         #region screenrecord
         private void Button_recordscreen(object sender, RoutedEventArgs e)
         {
+            if (null == screenRecorder) return;
             if (!screenRecord)
             {
                 string outfile = "D:/screen.mp4";
@@ -1033,6 +1051,7 @@ namespace AVDTest
 
         private void Button_status(object sender, RoutedEventArgs e)
         {
+            if (null == room) return;
             RoomStats rs = room.getRoomStats();
             Trace.WriteLine(string.Format("Main--房间状态：sent {0} received {1} {2}", rs.netstats.bytes_sent, rs.netstats.bytes_received, rs.transport_type));
 
@@ -1049,8 +1068,10 @@ namespace AVDTest
         {
             FileStream mf; long a; string path;
             path = @"D:\1-work_中文\avd_sdk\3.0.0\mydata";
+            // Without the file, fdata stays null and Refresh_Time sends no file frames.
             if (!File.Exists(path))
             {
+                return;
             }
             mf = new FileStream(path, FileMode.Open);
 
@@ -1150,9 +1171,10 @@ namespace AVDTest
         private void initFakeCame(string fakeid, string fakename)
         {
             // AllocHGlobal does not zero the memory it returns. The Init call after the copy is
-            // what gives the structure defined field values.
+            // what gives the structure defined field values. The block is freed once copied.
             IntPtr camptr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(CCamera)));
             fakeCame = (CCamera)Marshal.PtrToStructure(camptr, typeof(CCamera));
+            Marshal.FreeHGlobal(camptr);
             fakeCame.Init();
             fakeCame.videodevice.device.id = fakeid;
             FakeVideo.setString(fakeCame.videodevice.device.name, fakename);
@@ -1219,12 +1241,15 @@ namespace AVDTest
         private void Button_stopfake_Click(object sender, RoutedEventArgs e)
         {
             Trace.WriteLine(string.Format("Button_stopfake_Click"));
+            // Nothing was imported, so there is no timer or capturer to stop.
+            if (!isStartFakeTimer) return;
             // The timer is stopped before the capturer is destroyed, so no further tick pushes
             // frames into a handle that no longer exists.
             if (timer.IsEnabled)
                 timer.Stop();
-            // Unpublishes by the fake camera's id, then destroys the capturer that fed it.
-            mvideo.unpublishLocalCameraWithDeviceIdAsync(fakeCame.videodevice.device.id);
+            // Unpublishes by the fake camera's id, unless the room was left, which took the camera
+            // with it. Then destroys the capturer that fed it.
+            if (null != mvideo) mvideo.unpublishLocalCameraWithDeviceIdAsync(fakeCame.videodevice.device.id);
 
             fakeVideoModule.fakeVideoCapturer_destory(ref fakeVideoHandle);
 
@@ -1233,6 +1258,7 @@ namespace AVDTest
 
         private void Button_getpubchatlist(object sender, RoutedEventArgs e)
         {
+            if (null == mchat) return;
             // Requests as many public messages as the chat module's all_max_item.
             uint count = (uint)mchat.all_max_item;
             List<cMessage> list = mchat.getPublicHistoryMessage(true, 0, count);
@@ -1415,6 +1441,7 @@ namespace AVDTest
         bool _is_exist_whitebaord = false;
         private void Button_createboard(object sender, RoutedEventArgs e)
         {
+            if (null == mwhite) return;
             // Allows only one board at a time. The close and remove notifications clear this flag.
             if (_is_exist_whitebaord)
             {
@@ -1449,6 +1476,7 @@ namespace AVDTest
         #region stopwhiteboard
         private void Button_stopboard(object sender, RoutedEventArgs e)
         {
+            if (null == mwhite) return;
             RemoveWhiteBoard();
         }
         #endregion
@@ -1456,6 +1484,7 @@ namespace AVDTest
         #region SetWhiteBackground
         private void Button_setBkGroud(object sender, RoutedEventArgs e)
         {
+            if (null == mwhite) return;
             // Capture is enabled on render1 before captureImage is called, and the captured image
             // then becomes the board background.
             render1.enableCapture(true);
@@ -1478,6 +1507,7 @@ namespace AVDTest
 
         private void Button_switch(object sender, RoutedEventArgs e)
         {
+            if (null == videoDevice) return;
             List<Camera> cams = videoDevice.getLocalCameras();
             Camera device = videoDevice.getDefaultCamera();
             for (int i = 0; i < cams.Count(); i++)
@@ -1496,6 +1526,7 @@ namespace AVDTest
         #region switchmirror
         private void Button_switchmirror(object sender, RoutedEventArgs e)
         {
+            if (null == mvideo) return;
             mvideo.switchMirror();
         }
         #endregion

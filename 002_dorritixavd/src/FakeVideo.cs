@@ -21,9 +21,8 @@ namespace dorritix.avd
 		public event D_onStop onStop;
 
 		/// <summary>
-		/// Filled in by the constructor, but fakeVideoCapturer_create registers the cb argument,
-		/// not this field; OnStart and OnStop fire only if the caller passes a struct wired to
-		/// them.
+		/// Filled in by the constructor. fakeVideoCapturer_create registers it in each slot that the
+		/// caller's cb leaves empty, so OnStart and OnStop then raise onStart and onStop.
 		/// </summary>
 		AVDFakeVideo_Callback apiFakeCB;
 		
@@ -41,7 +40,10 @@ namespace dorritix.avd
 
 		public int fakeVideoCapturer_create(ref int videoCapturerHandle, asUint fourFormat, int isScreen, ref AVDFakeVideo_Callback cb)
 		{
-			return imp.CApi.avd_fakeVideoCapturer_create(ref videoCapturerHandle, fourFormat, isScreen, ref  cb);
+			AVDFakeVideo_Callback reg = cb;
+			reg.onStart = cb.onStart ?? apiFakeCB.onStart;
+			reg.onStop = cb.onStop ?? apiFakeCB.onStop;
+			return imp.CApi.avd_fakeVideoCapturer_create(ref videoCapturerHandle, fourFormat, isScreen, ref  reg);
 		}
 		//input raw
 		public int fakeVideoCapturer_inputCapturedFrame(int videoCapturerHandle, ulong timestamp_ns, uint format, int w, int h, byte[] data, int len, int rotation, bool mirror)

@@ -534,9 +534,10 @@ namespace dorritix.avd
         // AudioCallback
         private void OnMicrophoneStatusNotify(int handle, DeviceStatus status, string deviceId)
         {
-            if (this.microphoneStatusNotifyHandler != null)
+            var tmp = this.microphoneStatusNotifyHandler;
+            if (tmp != null)
             {
-                this.microphoneStatusNotifyHandler(status, deviceId);
+                tmp(status, deviceId);
             }
         }
 
@@ -546,7 +547,8 @@ namespace dorritix.avd
         /// </summary>
         private void OnAudioLevelMonitorNotify(int handle, ref CAudioInfo info)
         {
-            if (this.audioLevelMonitorNotifyHandler != null)
+            var tmp = this.audioLevelMonitorNotifyHandler;
+            if (tmp != null)
             {
                 AudioInfo audio = new AudioInfo();
                 audio.levels = new List<int>();
@@ -570,7 +572,7 @@ namespace dorritix.avd
                 }
                 // Passed by ref, so a subscriber can replace or alter the AudioInfo; the copy is
                 // discarded after the call.
-                this.audioLevelMonitorNotifyHandler(ref audio);
+                tmp(ref audio);
             }
         }
 

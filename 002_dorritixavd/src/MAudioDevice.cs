@@ -437,11 +437,12 @@ namespace dorritix.avd
         /// </summary>
         private void OnMicrophonePlugin(int handle, ref CDevice device)
         {
-            if (this.microphonePluginHandler != null)
+            var tmp = this.microphonePluginHandler;
+            if (tmp != null)
             {
                 Device item = new Device();
                 MVideo.convertCDeviceToDevice(device, ref item);
-                this.microphonePluginHandler(ref item);
+                tmp(ref item);
             }
         }
 
@@ -481,9 +482,10 @@ namespace dorritix.avd
         /// </summary>
         private void OnMicrophoneVolumeChanged(int handle, uint volume)
         {
-            if (this.microphoneVolumeChangedHandler != null)
+            var tmp = this.microphoneVolumeChangedHandler;
+            if (tmp != null)
             {
-                this.microphoneVolumeChangedHandler(volume);
+                tmp(volume);
             }
         }
 

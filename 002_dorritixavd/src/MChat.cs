@@ -169,8 +169,9 @@ namespace dorritix.avd
             List<cMessage> list = new List<cMessage>();
             if (count == 0)
                 return list;
-            // count is passed by reference. The engine replaces it with the number of records it
-            // actually wrote, which can be 0.
+            // The buffer grows first to hold count records. count is passed by reference. The
+            // engine replaces it with the number of records it actually wrote, which can be 0.
+            reinitPtBuff((int)count);
             CApi.avd_chat_getPublicHistoryMessage(this.handle, latest, beginIndex, ref count, pt);
             // A zero count means nothing was written, so the buffer is not read.
             if (count == 0)
@@ -202,8 +203,9 @@ namespace dorritix.avd
             List<cMessage> list = new List<cMessage>();
             if (count == 0)
                 return list;
-            // count is replaced by the number of records returned, and the loop below reads
-            // exactly that many.
+            // The buffer grows first to hold count records. count is replaced by the number of
+            // records returned, and the loop below reads exactly that many.
+            reinitPtBuff((int)count);
             CApi.avd_chat_getPrivateHistoryMessage(this.handle, userId, latest, beginIndex, ref count, pt);
 
             for (int i = 0; i < count; ++i)

@@ -9,8 +9,8 @@ namespace dorritix.avd
     public class MLocalrecord : MModule
     {
         /// <summary>
-        /// This callback struct is filled in by createRecorderWithStreamOut, but the native call
-        /// receives the caller's cb rather than this field.
+        /// This callback struct is filled in by createRecorderWithStreamOut and handed to the
+        /// native call, so the delegates in it stay reachable while the recorder runs.
         /// </summary>
         private AVDmlocalrecord_Callback apiCB;
 
@@ -77,13 +77,11 @@ namespace dorritix.avd
         public int createRecorderWithStreamOut(AVDmlocalrecord_Callback cb, string recorderId, int len, bool continueDecode = true)
         {
             this.checkStatus();
-            // These delegates are stored in the apiCB field so they stay reachable while this
-            // object exists.
-            this.apiCB.onRecordvideoStreamOut = new imp.imp_record_videoStreamOut(this.onRecordvideoStreamOut);
-            this.apiCB.onRecordaudioStreamOut = new imp.imp_record_audioStreamOut(this.onRecordaudioStreamOut);
-            // The caller's cb is handed to the engine, so the caller must keep its delegates alive
-            // for as long as the recorder runs.
-            return CApi.avd_localrecord_createRecorderWithStreamOut(this.handle, ref cb, recorderId, ref len, continueDecode);
+            // The caller's delegates, or this module's own where cb leaves a slot empty, are stored
+            // in the apiCB field so they stay reachable while this object exists.
+            this.apiCB.onRecordvideoStreamOut = cb.onRecordvideoStreamOut ?? new imp.imp_record_videoStreamOut(this.onRecordvideoStreamOut);
+            this.apiCB.onRecordaudioStreamOut = cb.onRecordaudioStreamOut ?? new imp.imp_record_audioStreamOut(this.onRecordaudioStreamOut);
+            return CApi.avd_localrecord_createRecorderWithStreamOut(this.handle, ref this.apiCB, recorderId, ref len, continueDecode);
         }
 
         /// <summary>

@@ -140,9 +140,8 @@ namespace dorritix.avd
             {
                 return new List<User>();
             }
-            // The whole array is returned even if count came back lower than its length, so
-            // trailing entries may be default values.
-            return users.ToList<User>();
+            // Only the count entries written are returned, so no trailing default entries.
+            return users.Take((int)count).ToList<User>();
         }
 
         public bool isSelfUser(String userId) 

@@ -102,16 +102,14 @@ namespace dorritix.avd
             IntPtr intPtr      =    Marshal.AllocHGlobal(Marshal.SizeOf(typeof(IntPtr)));
 
             Marshal.Copy(pCaps, 0, intPtr, 1);
-            // count goes in as the number reported above and comes back as the number actually
-            // written.
-            CApi.avd_videodevice_getCameraCapabilities(handle, deviceId, ref count, intPtr);
-
-
-            // Never reads past the 100 entries allocated.
+            // Never writes or reads past the 100 entries allocated.
             if (100 < count)
             {
                 count = 100;
             }
+            // count goes in as the number reported above, at most 100, and comes back as the
+            // number actually written.
+            CApi.avd_videodevice_getCameraCapabilities(handle, deviceId, ref count, intPtr);
 
             for (int i = 0; i < count; ++i)
             {
@@ -145,14 +143,12 @@ namespace dorritix.avd
             IntPtr intPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(IntPtr)));
 
             Marshal.Copy(pCams, 0, intPtr, 1);
-            CApi.avd_videodevice_getRemoteCameras(handle, userid, ref count, intPtr);
-
-
-            // Never reads past the 20 entries allocated.
+            // Never writes or reads past the 20 entries allocated.
             if (20 < count)
             {
                 count = 20;
             }
+            CApi.avd_videodevice_getRemoteCameras(handle, userid, ref count, intPtr);
 
             for (int i = 0; i < count; ++i)
             {
