@@ -2,7 +2,7 @@
 // Not the product: an in-memory model of one server (rooms, users, published devices, chat,
 // boards, records) and a few stand-in devices. It renders, captures, encodes and records
 // nothing and writes no media file. Every entry point is extern "C", cdecl, and mirrors the
-// C# declarations in 002_dorritixavd/src/imp/CApi.cs.
+// C# declarations in dorritix.avd/imp/CApi.cs.
 #pragma once
 #include <cstdint>
 #include <cstring>
