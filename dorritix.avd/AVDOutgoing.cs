@@ -1,15 +1,6 @@
 using System;
 using System.Diagnostics;
 
-using asInt		= System.Int32;
-using asUint	= System.UInt32;
-using asLong	= System.Int64;
-using asUlong	= System.UInt64;
-using asUchar	= System.Byte;
-using asChar	= System.Char;
-using asBool	= System.Boolean;
-using asString	= System.String;
-using asNInt = System.IntPtr;
 namespace dorritix.avd
 {
 	/// <summary>
@@ -33,7 +24,7 @@ namespace dorritix.avd
 			apiCB.onGetOutgoingUsers = OnGetOutgoingUsers;
 			// apiCB is a field so the delegates it holds stay reachable as long as this instance
 			// lives; a failed init throws, so instance() never returns a half-built object.
-			asInt res = imp.CApi.avd_outgoing_init(ref  apiCB);
+			int res = imp.CApi.avd_outgoing_init(ref  apiCB);
 			if (res != 0)
 				throw new System.Exception(String.Format("AVDOutgoing 初始化失败, ret:{0}", res));
 			Trace.WriteLine(String.Format("AVDOutgoing：{0}", this));
@@ -48,7 +39,7 @@ namespace dorritix.avd
 			}
 		}
 
-		asUint generateCallId()
+		uint generateCallId()
 		{
 			// Pre-increment makes the first id 1, so 0 is never issued; the counter wraps after
 			// uint.MaxValue calls.
@@ -77,35 +68,35 @@ namespace dorritix.avd
 		}
 
 		public
-		asBool isWorking()
+		bool isWorking()
 		{
 			return 1 == imp.CApi.avd_engine_isWorking();
 		}
 
 		public int createOutgoingUser(string roomId, ref User user, string user_address, string loginName, string loginPass, string assist_address)
 		{
-			asUint callId = generateCallId();
+			uint callId = generateCallId();
 			// The callId passed here is the one the matching onCreateOutgoingUser event reports
 			// back, so callers can pair requests with results.
-			return imp.CApi.avd_outgoing_createOutgoingUser(ref callId, roomId, ref user, user_address, loginName, loginPass, assist_address); ;
+			return imp.CApi.avd_outgoing_createOutgoingUser(ref callId, roomId, ref user, user_address, loginName, loginPass, assist_address);
 		}
 		public int destoryOutgoingUser(string roomId, string userid, string user_address)
 		{
-			asUint callId = generateCallId();
-			return imp.CApi.avd_outgoing_destoryOutgoingUser(ref callId, roomId, userid, user_address); ;
+			uint callId = generateCallId();
+			return imp.CApi.avd_outgoing_destoryOutgoingUser(ref callId, roomId, userid, user_address);
 		}
 		public int getOutgoingUsers(string roomId)
 		{
-			asUint callId = generateCallId();
+			uint callId = generateCallId();
 			return imp.CApi.avd_outgoing_getOutgoingUsers(ref callId, roomId);
 		}
 
-		private void OnCreateOutgoingUser(asUint callId, asInt result, asString roomId, asString userid, asString user_address)
+		private void OnCreateOutgoingUser(uint callId, int result, string roomId, string userid, string user_address)
 		{
 			if (onCreateOutgoingUser != null)
 				onCreateOutgoingUser(callId, result, roomId, userid, user_address);
 		}
-		private void OnDestoryOutgoingUser(asUint callId, asInt result, asString roomId, asString userid, asString user_address)
+		private void OnDestoryOutgoingUser(uint callId, int result, string roomId, string userid, string user_address)
 		{
 			if (onDestoryOutgoingUser != null)
 				onDestoryOutgoingUser(callId, result, roomId, userid, user_address);
@@ -113,8 +104,8 @@ namespace dorritix.avd
 		/// <summary>
 		/// users is a native pointer to numOfItem entries; it is passed to handlers unconverted.
 		/// </summary>
-		private void OnGetOutgoingUsers(asUint callId, asInt result
-			, asString roomId, asNInt users, asUint numOfItem)
+		private void OnGetOutgoingUsers(uint callId, int result
+			, string roomId, IntPtr users, uint numOfItem)
 		{
 			if (onGetOutgoingUsers != null)
 				onGetOutgoingUsers(callId, result, roomId, users, numOfItem);

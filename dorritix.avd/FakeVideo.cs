@@ -1,16 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Linq;
-using asInt	= System.Int32;
-using asUint = System.UInt32;
-using asLong	= System.Int64;
-using asUlong = System.UInt64;
-using asUchar	= System.Byte;
-using asChar	= System.Char;
-using asBool	= System.Boolean;
-using asString	= System.String;
 using dorritix.avd.imp;
-using asCCamera		= dorritix.avd.CCamera;
 namespace dorritix.avd
 {
 	public class FakeVideo
@@ -38,7 +29,7 @@ namespace dorritix.avd
 			Trace.WriteLine(String.Format("~FakeVideo"));
 		}
 
-		public int fakeVideoCapturer_create(ref int videoCapturerHandle, asUint fourFormat, int isScreen, ref AVDFakeVideo_Callback cb)
+		public int fakeVideoCapturer_create(ref int videoCapturerHandle, uint fourFormat, int isScreen, ref AVDFakeVideo_Callback cb)
 		{
 			AVDFakeVideo_Callback reg = cb;
 			reg.onStart = cb.onStart ?? apiFakeCB.onStart;

@@ -1,13 +1,4 @@
 using System;
-using asInt		= System.Int32;
-using asUint	= System.UInt32;
-using asLong	= System.Int64;
-using asUlong	= System.UInt64;
-using asUchar	= System.Byte;
-using asChar	= System.Char;
-using asBool	= System.Boolean;
-using asString	= System.String;
-using asNInt = System.IntPtr;
 
 namespace dorritix.avd
 {
@@ -16,7 +7,7 @@ namespace dorritix.avd
 		/// <summary>
 		/// These values cross the native boundary as ints, so they must not be renumbered.
 		/// </summary>
-		public enum Type : asInt
+		public enum Type : int
 		{
 			chat = 0,//聊天
 			audio = 1,//音频
