@@ -936,7 +936,7 @@ namespace AVDTest
         private void ButtonRtspInvite_Click(object sender, RoutedEventArgs e)
         {
             rtsp_user.userId = "rtsp_user1";
-            rtsp_user.userName = Utils.StrToUtf8ByteArray("rtsp_user1", 32, true);
+            rtsp_user.userName = Utils.StrToUtf8ByteArray("rtsp_user1", Utils.Max_UserName, true);
             AVDOutgoing.instance().createOutgoingUser(roomId, ref rtsp_user, rtsp_address, loginName, loginPass, "");
         }
 

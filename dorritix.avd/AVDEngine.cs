@@ -177,7 +177,7 @@ namespace dorritix.avd
         {
             checkStatus();
             RoomInfo roomInfo = new RoomInfo();
-            roomInfo.roomName = Utils.StrToUtf8ByteArray(roomName, 256, true);
+            roomInfo.roomName = Utils.StrToUtf8ByteArray(roomName, Utils.Max_RoomName, true);
             roomInfo.roomTopic = Utils.StrToUtf8ByteArray(roomTopic, 256, true);
             roomInfo.appRoomId = appRoomId;
             roomInfo.ownerId = ownerId;

@@ -286,9 +286,9 @@ namespace dorritix.avd
         public Int32 input_level;
         public Int32 output_level;
         public Int32 count;
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = Utils.Max_UserId * 16)]
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = Utils.Max_UserId * MAX_DEF.MAX_AUDIO_SPEAKER)]
         public char[] userids;
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 16)]
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = MAX_DEF.MAX_AUDIO_SPEAKER)]
         public Int32[] levels;
     }
     public struct AudioInfo
@@ -315,9 +315,9 @@ namespace dorritix.avd
     /// </summary>
     public struct CDevice
     {
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 256)]
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = Utils.Max_DeviceId)]
         public string id;
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 64)]
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = Utils.Max_DeviceName)]
         public byte[] name;
         public DeviceStatus status;
     }
@@ -332,7 +332,7 @@ namespace dorritix.avd
         // 设备描述名称，
         //      Windows:camera-FullDeviceName-FullFuriendlyName
         //      Android:"front:" or "back:" + cameraId
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 128)]
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = Utils.Max_DeviceDescription)]
         public byte[] description;
         //采集能力,音视频通用定义位置
         public uint deviceQualities;
@@ -392,7 +392,7 @@ namespace dorritix.avd
         public string userId;
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = Utils.Max_UserName)]
         public byte[] userName;
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 128)]
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = Utils.Max_UserData)]
         public string userData;
         //自定义数据
         public UserStatus status;
@@ -408,11 +408,11 @@ namespace dorritix.avd
     /////////////////////////////////// 房间结构及状态常量
     public struct RoomInfo
     {
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 64)]
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = Utils.Max_RoomId)]
         public string roomId;			//房间ID
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = Utils.Max_RoomName)]
         public byte[] roomName;			//房间名称
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 64)]
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = Utils.Max_RoomId)]
         public string appRoomId;		//应用房间ID
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
         public byte[] roomTopic;		//主题
@@ -422,9 +422,9 @@ namespace dorritix.avd
         [MarshalAs(UnmanagedType.ByValTStr, SizeConst = Utils.Max_UserId)]
         public string hostId;			//主持人ID
 
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 16)]
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = Utils.Max_Password)]
         public string hostPassword;     //主持人密码
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 16)]
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = Utils.Max_Password)]
         public string confPassword;		//会议密码
 
         public uint startTime;			//预计开始时间
@@ -442,9 +442,9 @@ namespace dorritix.avd
         public NetworkStats netstats;
         public Int32 available_receive_bandwidth;
         public Int32 available_send_bandwidth;
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 64)]
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = Utils.Max_Address)]
         public string local_address;
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 64)]
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = Utils.Max_Address)]
         public string remote_address;
         [MarshalAs(UnmanagedType.ByValTStr, SizeConst = Utils.Max_StringEnum)]
         public string transport_type;
@@ -492,11 +492,11 @@ namespace dorritix.avd
         /// including the terminator.
         /// </summary>
         public uint timestamp;
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 40)]
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = Utils.Max_UserId)]
         public string fromId;
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = Utils.Max_UserName)]
         public byte[] fromName;
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 1024)]
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = Utils.Max_Message)]
         public byte[] message;
     }
     /// <summary>

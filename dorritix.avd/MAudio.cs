@@ -565,7 +565,7 @@ namespace dorritix.avd
                     // User ids are packed into one char array in fixed 40-char slots, so slot i
                     // starts at i*40; for example, user 2 spans chars 80..119. An id shorter than
                     // 40 chars is cut at its first NUL, dropping the slot's padding.
-                    string name = new string(info.userids, i * 40, 40).Split('\0')[0];
+                    string name = new string(info.userids, i * Utils.Max_UserId, Utils.Max_UserId).Split('\0')[0];
                     int level = info.levels[i];
                     audio.userids.Add(name);
                     audio.levels.Add(level);

@@ -98,7 +98,7 @@ namespace dorritix.avd
             this.checkStatus();
             // The text is encoded as UTF-8 and passed to StrToUtf8ByteArray with 1024 as its
             // limit. The length sent to the engine is taken from the array that comes back.
-            byte[] utf8String = Utils.StrToUtf8ByteArray(message, 1024, false);
+            byte[] utf8String = Utils.StrToUtf8ByteArray(message, Utils.Max_Message, false);
             return CApi.avd_chat_sendPublicMessage(this.handle, utf8String, (uint)utf8String.Length);
         }
 
@@ -110,7 +110,7 @@ namespace dorritix.avd
         public int sendPrivateMessage(string message, string toId)
         {
             this.checkStatus();
-            byte[] utf8String = Utils.StrToUtf8ByteArray(message, 1024, false);
+            byte[] utf8String = Utils.StrToUtf8ByteArray(message, Utils.Max_Message, false);
             return CApi.avd_chat_sendPrivateMessage(this.handle, utf8String, (uint)utf8String.Length, toId);
         }
 

@@ -146,7 +146,7 @@ namespace dorritix.avd
         {
             if (render == null)
             {
-                return 1005;
+                return ErrorCode.Err_Null_Pointer;
             }
             checkStatus();
             return CApi.avd_screen_attachRender(handle, deviceid, render.nativeHandle());
@@ -161,7 +161,7 @@ namespace dorritix.avd
                 checkStatus();
                 return CApi.avd_screen_detachRender(handle, render.nativeHandle());
             }
-            return 1005;
+            return ErrorCode.Err_Null_Pointer;
         }
 
         public int detachRenderWithDeviceId(string deviceId)

@@ -72,7 +72,7 @@ namespace dorritix.avd
             checkStatus();
             // A 40-byte buffer is passed with its size by reference; the native side writes the id
             // into it and may update size, which is not read afterwards.
-            uint size=40;
+            uint size=Utils.Max_UserId;
             byte[] user_id = new byte[size];
             CApi.avd_usermanager_getSelfUserId(handle,user_id,ref size);
             return Utils.GetUtf8String(user_id);
@@ -83,7 +83,7 @@ namespace dorritix.avd
             checkStatus();
             // User data is read into a fixed 128-byte buffer; the returned size is not used, so
             // the string ends where the buffer conversion finds its end.
-            uint size = 128;
+            uint size = Utils.Max_UserData;
             byte[] user_data = new byte[size];
             CApi.avd_usermanager_getSelfUserData(handle, user_data, ref size);
             return Utils.GetUtf8String(user_data);
@@ -159,7 +159,7 @@ namespace dorritix.avd
         public String getOwnerId(String deviceId)
         {
             checkStatus();
-            uint size = 40;
+            uint size = Utils.Max_UserId;
             byte[] user_id = new byte[size];
             CApi.avd_usermanager_getOwnerId(handle, deviceId, user_id, ref size);
             return Utils.GetUtf8String(user_id);
@@ -169,7 +169,7 @@ namespace dorritix.avd
         {
             checkStatus();
             // Owner names are read into a 32-byte buffer, smaller than the 40 used for ids.
-            uint size = 32;
+            uint size = Utils.Max_UserName;
             byte[] name = new byte[size];
             CApi.avd_usermanager_getOwnerName(handle, deviceId, name, ref size);
             return Utils.GetUtf8String(name);

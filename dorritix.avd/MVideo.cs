@@ -168,8 +168,8 @@ namespace dorritix.avd
         public static bool convertCDeviceFromDevice(ref CDevice cdv, Device dv)
         {
             cdv.id = dv.id;
-            cdv.name = GetUtf8Bytes(dv.name, 64);
-            if (cdv.name.Length != 64)
+            cdv.name = GetUtf8Bytes(dv.name, Utils.Max_DeviceName);
+            if (cdv.name.Length != Utils.Max_DeviceName)
                 return false;
             cdv.status = dv.status;
             return true;
@@ -186,8 +186,8 @@ namespace dorritix.avd
             if (!ret)
                 return ret;
             cdv.level = dv.level;
-            cdv.description = GetUtf8Bytes(dv.description, 128);
-            if (cdv.description.Length != 128)
+            cdv.description = GetUtf8Bytes(dv.description, Utils.Max_DeviceDescription);
+            if (cdv.description.Length != Utils.Max_DeviceDescription)
                 return false;
             cdv.deviceQualities = dv.deviceQualities;
             cdv.publishedQualities = dv.publishedQualities;
@@ -229,7 +229,7 @@ namespace dorritix.avd
         {
             // 1005 is returned for a null render without checking status or calling native code.
             if (render == null)
-                return 1005;
+                return ErrorCode.Err_Null_Pointer;
 
             checkStatus();
             return CApi.avd_video_previewLocalCamera(handle, render.nativeHandle());
@@ -255,7 +255,7 @@ namespace dorritix.avd
         {
             // render is only checked for null; only the device id is passed to native code.
             if (render == null)
-                return 1005;
+                return ErrorCode.Err_Null_Pointer;
 
             checkStatus();
             return CApi.avd_video_unpreviewLocalCameraWithDeviceId(handle, deviceId);
@@ -489,7 +489,7 @@ namespace dorritix.avd
         public int attachRender(string deviceid, VideoRender render)
         {
             if (render == null)
-                return 1005;
+                return ErrorCode.Err_Null_Pointer;
 
             checkStatus();
             return CApi.avd_video_attachRender(handle, deviceid, render.nativeHandle());
@@ -503,7 +503,7 @@ namespace dorritix.avd
         public int detachRender(VideoRender render)
         {
             if (render == null)
-                return 1005;
+                return ErrorCode.Err_Null_Pointer;
 
             checkStatus();
             return CApi.avd_video_detachRender(handle, render.nativeHandle());

@@ -248,7 +248,7 @@ namespace dorritix.avd {
             user.userId = userId;
             // The user name is converted to a UTF-8 byte array of at most 32 bytes before it goes
             // into the native User struct.
-            user.userName = Utils.StrToUtf8ByteArray(userName, 32, true);
+            user.userName = Utils.StrToUtf8ByteArray(userName, Utils.Max_UserName, true);
             return CApi.avd_room_join(this.handle, ref user, password, null);
         }
 
@@ -355,7 +355,7 @@ namespace dorritix.avd {
         {
             // No checkStatus here, because obtain calls this on cached rooms; a room whose handle
             // is 0 is still queried with handle 0.
-            UInt32 len = 64u;
+            UInt32 len = Utils.Max_RoomId;
             byte[] temp = new byte[len];
             CApi.avd_room_getRoomId(this.handle, temp, ref len);
 
@@ -369,7 +369,7 @@ namespace dorritix.avd {
         public string getAppRoomId()
         {
             checkStatus();
-            UInt32 len = 64u;
+            UInt32 len = Utils.Max_RoomId;
             byte[] temp = new byte[len];
             CApi.avd_room_getAppRoomId(this.handle, temp, ref len);
 
@@ -383,7 +383,7 @@ namespace dorritix.avd {
         public string getRoomName()
         {
             checkStatus();
-            UInt32 len = 256u;
+            UInt32 len = Utils.Max_RoomName;
             byte[] temp = new byte[len];
             CApi.avd_room_getRoomName(this.handle, temp, ref len);
 

@@ -21,7 +21,7 @@ namespace dorritix.avd
         [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.ByValArray, SizeConst = 128)]
         public byte[] tags;
         /** 录制用户ID*/
-        [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.ByValTStr, SizeConst = 40)]
+        [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.ByValTStr, SizeConst = MAX_DEF.Max_UserId)]
         public System.String userId;
         /** 录制文件类型*/
         public MediaFileType fileType;
@@ -30,19 +30,19 @@ namespace dorritix.avd
         /** 录制视频类型*/
         public RecordVideoType videoType;
         /** 录制文件地址。录制结束后地址为空*/
-        [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.ByValTStr, SizeConst = 256)]
+        [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.ByValTStr, SizeConst = Utils.Max_UrlLen)]
         public System.String url;
         /** 录像文件大小。录制结束后地址为空。录制结束后大小为0*/
         public Int64 size;
         /** 录制开始时间。录制结束后地址为空*/
-        [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.ByValTStr, SizeConst = 64)]
+        [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.ByValTStr, SizeConst = Utils.Max_TimeLen)]
         public System.String createTime;
         /** 录制时长，单位毫秒*/
         public Int64 duration;
         /** 录制状态*/
         public RecordStatus status;
         /** 房间ID*/
-        [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.ByValTStr, SizeConst = 64)]
+        [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.ByValTStr, SizeConst = Utils.Max_RoomId)]
         public System.String roomId;
 
         /// <summary>
@@ -148,8 +148,8 @@ namespace dorritix.avd
             videodevice.device.id = "";
             // Writes 64 and 128 bytes, so name and description must already be arrays at least
             // that long.
-            ReSet(videodevice.device.name, 64, 0);
-            ReSet(videodevice.description, 128, 0);
+            ReSet(videodevice.device.name, Utils.Max_DeviceName, 0);
+            ReSet(videodevice.description, Utils.Max_DeviceDescription, 0);
         }
     }
 

@@ -138,7 +138,7 @@ namespace AVDTest.Tests
                 User rtsp = musers.getUser("rtsp_user1");
                 Assert.True(rtsp.status.isMicrophoneOn());
 
-                rtsp.userName = Utils.StrToUtf8ByteArray("门口摄像头", 32, true);
+                rtsp.userName = Utils.StrToUtf8ByteArray("门口摄像头", Utils.Max_UserName, true);
                 Assert.Equal(0, musers.updateUser(rtsp));
                 Assert.Equal("门口摄像头", Utils.GetUtf8String(musers.getUser("rtsp_user1").userName));
                 rtsp.userId = "nobody";

@@ -20,7 +20,7 @@ namespace AVDTest.Tests
             {
                 Assert.Equal(0, w.mvideo.previewLocalCamera(w.render1));
                 Assert.Equal(0, w.mvideo.unpreviewLocalCamera());
-                Assert.Equal(1005, w.mvideo.previewLocalCamera(null));
+                Assert.Equal(ErrorCode.Err_Null_Pointer, w.mvideo.previewLocalCamera(null));
                 w.render2.clearNative();
                 Assert.Equal(ErrorCode.Err_Invalid_Arg, w.mvideo.previewLocalCamera(w.render2));
             }

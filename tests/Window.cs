@@ -209,7 +209,7 @@ namespace AVDTest.Tests
         public int RtspInvite()
         {
             rtsp_user.userId = "rtsp_user1";
-            rtsp_user.userName = Utils.StrToUtf8ByteArray("rtsp_user1", 32, true);
+            rtsp_user.userName = Utils.StrToUtf8ByteArray("rtsp_user1", Utils.Max_UserName, true);
             return AVDOutgoing.instance().createOutgoingUser(roomId, ref rtsp_user, "rtsp://camera.invalid:554/stream", "admin", "", "");
         }
 
