@@ -118,8 +118,7 @@ namespace dorritix.avd
             //清空缓存
             Room.destoryAllRooms();
 
-            int res = CApi.avd_engine_uninit();
-            return res;
+            return CApi.avd_engine_uninit();
         }
         public bool isWorking()
         {

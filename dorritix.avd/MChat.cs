@@ -130,7 +130,7 @@ namespace dorritix.avd
             megSize = Marshal.SizeOf(typeof(Message));
             // This reserves room for once_max_item records; at the default 20 that is 20 *
             // sizeof(Message).
-            ptArray[0] = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(Message)) * once_max_item);
+            ptArray[0] = Marshal.AllocHGlobal(megSize * once_max_item);
             pt = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(IntPtr)));
             // This writes the block address into pt so the engine can fill the block in through
             // pt.
@@ -337,8 +337,7 @@ namespace dorritix.avd
         public static string GetDefaultString(byte[] utf8String)
         {
             // The whole array is decoded, including any trailing NUL bytes; callers remove those.
-            string utf8StringR = Encoding.UTF8.GetString(utf8String);
-            return utf8StringR;
+            return Encoding.UTF8.GetString(utf8String);
         }
         private void OnPublicMessage(int handle, ref Message message)
         {

@@ -176,7 +176,7 @@ namespace dorritix.avd
             IntPtr[] ptrs = new IntPtr[1];
             int wsize = Marshal.SizeOf(typeof(CScreenWindow));
             // Room for 100 entries of CScreenWindow; more than that would not fit.
-            ptrs[0] = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(CScreenWindow))*100);//指定屏幕最大数量为100
+            ptrs[0] = Marshal.AllocHGlobal(wsize*100);//指定屏幕最大数量为100
             IntPtr pt = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(IntPtr)));
             Marshal.Copy(ptrs, 0, pt, 1);
             CApi.avd_getScreenWindows(ref size, pt);
@@ -189,7 +189,7 @@ namespace dorritix.avd
             {
                 // Entry i is at the buffer start plus i * wsize; e.g. with a 200-byte struct entry
                 // 3 is at offset 600. The offset is added to the IntPtr itself, as MVideoDevice does.
-                CScreenWindow ctmp = (CScreenWindow)Marshal.PtrToStructure((IntPtr)(ptrs[0]+i*wsize), typeof(CScreenWindow));
+                CScreenWindow ctmp = (CScreenWindow)Marshal.PtrToStructure(ptrs[0]+i*wsize, typeof(CScreenWindow));
                 ScreenWindow cinfo = new ScreenWindow();
                 MVideo.converCScreenWindowToSCrrenWnd(ctmp,ref cinfo);
                 scrnswls.Add(cinfo);

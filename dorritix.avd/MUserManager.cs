@@ -141,7 +141,7 @@ namespace dorritix.avd
                 return new List<User>();
             }
             // Only the count entries written are returned, so no trailing default entries.
-            return users.Take((int)count).ToList<User>();
+            return users.Take((int)count).ToList();
         }
 
         public bool isSelfUser(String userId) 

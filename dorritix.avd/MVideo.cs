@@ -1,5 +1,4 @@
 using System;
-using dorritix.avd;
 using dorritix.avd.imp;
 using System.Collections.Generic;
 using System.Text;
@@ -126,9 +125,7 @@ namespace dorritix.avd
         /// </summary>
         public static string GetDefaultString(byte[] utf8String)
         {
-            string str = Utils.GetUtf8String(utf8String);
-
-            return str;
+            return Utils.GetUtf8String(utf8String);
         }
 
         #region 数据型转换
@@ -181,8 +178,7 @@ namespace dorritix.avd
         /// </summary>
         public static bool convertCVideoDeviceFromVideoDevice(ref CVideoDevice cdv, VideoDevice dv)
         {
-            bool ret = false;
-            ret = convertCDeviceFromDevice(ref cdv.device, dv.device);
+            bool ret = convertCDeviceFromDevice(ref cdv.device, dv.device);
             if (!ret)
                 return ret;
             cdv.level = dv.level;
@@ -201,8 +197,7 @@ namespace dorritix.avd
         /// </summary>
         public static bool convertCCamertFromCamer(ref CCamera ccam, Camera cam)
         {
-            bool ret = false;
-            ret = convertCVideoDeviceFromVideoDevice(ref ccam.videodevice, cam.videodevice);
+            bool ret = convertCVideoDeviceFromVideoDevice(ref ccam.videodevice, cam.videodevice);
             ccam.type = cam.type;
             return ret;
         }
@@ -212,8 +207,7 @@ namespace dorritix.avd
         /// </summary>
         public static bool converCScreenWindowFromSCrrenWnd(ref CScreenWindow cscrn, ScreenWindow scrn)
         {
-            bool ret = false;
-            ret = convertCVideoDeviceFromVideoDevice(ref cscrn.videodevice, scrn.videodevice);
+            bool ret = convertCVideoDeviceFromVideoDevice(ref cscrn.videodevice, scrn.videodevice);
             cscrn.type = scrn.type;
             return ret;
         }

@@ -1,5 +1,4 @@
 using System;
-using dorritix.avd;
 using dorritix.avd.imp;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
@@ -95,9 +94,9 @@ namespace dorritix.avd
             // The native call takes a pointer to a pointer: a 100-entry buffer is allocated and
             // its address is written into a one-pointer cell whose address is passed.
             IntPtr [] pCaps    =   new IntPtr[1];
-            int structureSize = Marshal.SizeOf((typeof(CameraCapability)));
+            int structureSize = Marshal.SizeOf(typeof(CameraCapability));
             // Room for at most 100 capabilities; results beyond that are dropped below.
-            pCaps[0] = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(CameraCapability)) * 100);
+            pCaps[0] = Marshal.AllocHGlobal(structureSize * 100);
 
             IntPtr intPtr      =    Marshal.AllocHGlobal(Marshal.SizeOf(typeof(IntPtr)));
 
@@ -116,7 +115,7 @@ namespace dorritix.avd
 
                 // Each entry is copied out of unmanaged memory at i times the struct size before
                 // the buffer is freed.
-                CameraCapability cap = (CameraCapability)Marshal.PtrToStructure((IntPtr)(pCaps[0] + i * structureSize), typeof(CameraCapability));
+                CameraCapability cap = (CameraCapability)Marshal.PtrToStructure(pCaps[0] + i * structureSize, typeof(CameraCapability));
                 retLst.Add(cap);
             }
             // Both blocks are freed only on this path; an exception in the loop would leak them.
@@ -136,9 +135,9 @@ namespace dorritix.avd
             List<Camera> retLst = new List<Camera>();
 
             IntPtr[] pCams = new IntPtr[1];
-            int structureSize = Marshal.SizeOf((typeof(CCamera)));
+            int structureSize = Marshal.SizeOf(typeof(CCamera));
             // Buffer for at most 20 remote cameras; any beyond that are dropped.
-            pCams[0] = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(CCamera)) * 20);
+            pCams[0] = Marshal.AllocHGlobal(structureSize * 20);
 
             IntPtr intPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(IntPtr)));
 
@@ -152,7 +151,7 @@ namespace dorritix.avd
 
             for (int i = 0; i < count; ++i)
             {
-                CCamera ccam = (CCamera)Marshal.PtrToStructure((IntPtr)(pCams[0] + i * structureSize), typeof(CCamera));
+                CCamera ccam = (CCamera)Marshal.PtrToStructure(pCams[0] + i * structureSize, typeof(CCamera));
                 Camera cam = new Camera();
                 MVideo.convertCCamertToCamer(ccam, ref cam);
                 retLst.Add(cam);

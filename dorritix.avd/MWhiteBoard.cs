@@ -182,8 +182,7 @@ namespace dorritix.avd
         /// </summary>
         public static string GetDefaultString(byte[] utf8String)
         {
-            string str = Utils.GetUtf8String(utf8String);
-            return str;
+            return Utils.GetUtf8String(utf8String);
         }
 
         /// <summary>

@@ -216,8 +216,7 @@ namespace dorritix.avd
             UInt32 B = Convert.ToUInt32(b) << 8;
             UInt32 C = Convert.ToUInt32(c) << 16;
             UInt32 D = Convert.ToUInt32(d) << 24;
-            UInt32 v = A | B | C | D;
-            return v;
+            return A | B | C | D;
         }
 
         /** 视频格式 I420, */
