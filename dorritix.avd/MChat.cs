@@ -46,7 +46,7 @@ namespace dorritix.avd
         /// pointer.
         /// </summary>
         private IntPtr[] ptArray;
-        private int megSize;
+        private int msgSize;
         private IntPtr pt;
 
         /// <summary>
@@ -127,10 +127,10 @@ namespace dorritix.avd
         private void initPtBuff()
         {
             ptArray = new IntPtr[1];
-            megSize = Marshal.SizeOf(typeof(Message));
+            msgSize = Marshal.SizeOf(typeof(Message));
             // This reserves room for once_max_item records; at the default 20 that is 20 *
             // sizeof(Message).
-            ptArray[0] = Marshal.AllocHGlobal(megSize * once_max_item);
+            ptArray[0] = Marshal.AllocHGlobal(msgSize * once_max_item);
             pt = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(IntPtr)));
             // This writes the block address into pt so the engine can fill the block in through
             // pt.
@@ -179,9 +179,9 @@ namespace dorritix.avd
 
             for (int i = 0; i < count; ++i)
             {
-                // Records sit back to back, one every megSize bytes. Record i starts at i *
-                // megSize from the block start.
-                Message msg = (Message)Marshal.PtrToStructure(IntPtr.Add(ptArray[0], i * megSize), typeof(Message));
+                // Records sit back to back, one every msgSize bytes. Record i starts at i *
+                // msgSize from the block start.
+                Message msg = (Message)Marshal.PtrToStructure(IntPtr.Add(ptArray[0], i * msgSize), typeof(Message));
                 cMessage cmsg = new cMessage();
                 converMsgStruc(msg, ref cmsg);
                 list.Add(cmsg);
@@ -210,7 +210,7 @@ namespace dorritix.avd
 
             for (int i = 0; i < count; ++i)
             {
-                Message msg = (Message)Marshal.PtrToStructure(IntPtr.Add(ptArray[0], i * megSize), typeof(Message));
+                Message msg = (Message)Marshal.PtrToStructure(IntPtr.Add(ptArray[0], i * msgSize), typeof(Message));
                 cMessage cmsg = new cMessage();
                 converMsgStruc(msg, ref cmsg);
                 list.Add(cmsg);

@@ -170,7 +170,7 @@ namespace dorritix.avd
         public static List<ScreenWindow> getScreenWindows()
         {
             int size = 0;//返回屏幕数量
-            List<ScreenWindow> scrnswls = new List<ScreenWindow>();
+            List<ScreenWindow> screenWindows = new List<ScreenWindow>();
             // The native call gets a pointer to a pointer, pt, holding the address of a buffer for
             // the entries.
             IntPtr[] ptrs = new IntPtr[1];
@@ -192,13 +192,13 @@ namespace dorritix.avd
                 CScreenWindow ctmp = (CScreenWindow)Marshal.PtrToStructure(ptrs[0]+i*wsize, typeof(CScreenWindow));
                 ScreenWindow cinfo = new ScreenWindow();
                 MVideo.converCScreenWindowToSCrrenWnd(ctmp,ref cinfo);
-                scrnswls.Add(cinfo);
+                screenWindows.Add(cinfo);
             }
             // Both unmanaged blocks are freed only after every entry is copied into managed
             // objects.
             Marshal.FreeHGlobal(ptrs[0]);
             Marshal.FreeHGlobal(pt);
-            return scrnswls;
+            return screenWindows;
         }
     }
 }

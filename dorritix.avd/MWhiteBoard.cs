@@ -43,7 +43,7 @@ namespace dorritix.avd
         public MWhiteBoard(Room room) : base(room, MModule.Type.whiteboard)
         {
             apiCB.onCloseBoardNotify = OnCloseBoardNotify;
-            apiCB.onCreateBoardNotif = OnCreateBoardNotify;
+            apiCB.onCreateBoardNotify = OnCreateBoardNotify;
             apiCB.onRemoveBoardNotify = OnRemoveBoardNotify;
             apiCB.onSaveBmpNotify = OnSaveBmpNotify;
             apiCB.onShareBoardNotify = OnShareBoardNotify;

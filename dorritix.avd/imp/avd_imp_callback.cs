@@ -251,7 +251,7 @@ namespace dorritix.avd.imp
 
     public struct MWhiteBoard_Callback
     {
-        public imp_onBoardNotify onCreateBoardNotif;
+        public imp_onBoardNotify onCreateBoardNotify;
         public imp_onBoardIdNotify onRemoveBoardNotify;
         public imp_onBoardNotify onUpdateBoardNotify;
         public imp_onBoardNotify onShareBoardNotify;

@@ -237,7 +237,7 @@ struct LocalrecordCallback {
 };
 
 struct WhiteboardCallback {
-    void (*onCreateBoardNotif)(int h, TWhiteboard board);
+    void (*onCreateBoardNotify)(int h, TWhiteboard board);
     void (*onRemoveBoardNotify)(int h, const char* boardId);
     void (*onUpdateBoardNotify)(int h, TWhiteboard board);
     void (*onShareBoardNotify)(int h, TWhiteboard board);

@@ -22,7 +22,7 @@ static void tell(Client* c, const TWhiteboard& wb, Change change)
     std::string id = getStr(wb.boardId, sizeof wb.boardId);
     eachModule(c->roomId, selfId(c), KWhiteboard, [&](int mh, Module& m) {
         const WhiteboardCallback& cb = m.wb;
-        if (change == Created && cb.onCreateBoardNotif) cb.onCreateBoardNotif(mh, wb);
+        if (change == Created && cb.onCreateBoardNotify) cb.onCreateBoardNotify(mh, wb);
         if (change == Removed && cb.onRemoveBoardNotify) cb.onRemoveBoardNotify(mh, id.c_str());
         if (change == Updated && cb.onUpdateBoardNotify) cb.onUpdateBoardNotify(mh, wb);
         if (change == Shared && cb.onShareBoardNotify) cb.onShareBoardNotify(mh, wb);
