@@ -65,7 +65,7 @@ namespace AVDTest
 
         private string message = "hello 你们好！";
         private int msgindex = 0;
-        private bool isOperememote = false;
+        private bool isOperateRemote = false;
 
         private RecordInfo currec = new RecordInfo();
 
@@ -77,14 +77,14 @@ namespace AVDTest
         #endregion
         private bool isStartFakeTimer = false;
         string userid = "test_001";
-        string usernamte = "用户1";
+        string username = "用户1";
 
         List<Whiteboard> wbs = new List<Whiteboard>();
         private FakeVideo fakeVideoModule;
         private int fakeVideoHandle = 0;
         private static int red = 0, w = 640, h = 480;
         private bool isinitengined = false;
-        private AVDFakeVideo_Callback fakback;
+        private AVDFakeVideo_Callback fakeCallback;
         private CCamera fakeCame;
         private FileStream fs;
         private System.Windows.Threading.DispatcherTimer timer;
@@ -101,7 +101,6 @@ namespace AVDTest
 
         private void loadprofile()
         {
-            var oafile = "";
         }
 
         private void MainWindow_Loaded(object sender, RoutedEventArgs e)
@@ -112,7 +111,7 @@ namespace AVDTest
 
             textUserId.Text = userid;
 
-            textUsername.Text = usernamte;
+            textUsername.Text = username;
 
             urladdress.Text = AvdServerUrl;
 
@@ -135,7 +134,7 @@ namespace AVDTest
             Bean bean = (Bean)this.FindResource("textBean");
             roomId = textRommdi.Text;
             userid = textUserId.Text;
-            usernamte = textUsername.Text;
+            username = textUsername.Text;
             AvdServerUrl = urladdress.Text;
             AvdAppKey = accesskey.Text;
             AvdAppSecret = secretkey.Text;
@@ -227,8 +226,7 @@ namespace AVDTest
                 // starts only when the user asks for it.
                 if (MessageBoxResult.Yes == System.Windows.MessageBox.Show(string.Format("初始化AVD引擎失败：{0}，是否重试？", result), "AVDTest", MessageBoxButton.YesNo))
                 {
-                    bool re = engine.initAsync(AvdServerUrl, AvdAppKey, AvdAppSecret) == 0;
-                    if (!re) { }
+                    engine.initAsync(AvdServerUrl, AvdAppKey, AvdAppSecret);
                 }
             }
             Trace.WriteLine(string.Format("Main--Engine_onInitResult：{0}", result)); 
@@ -488,8 +486,8 @@ namespace AVDTest
             
             // Room_onJoinResult uses audioDevice, videoDevice, musers and mvideo. These are
             // assigned in ButtonJoinRoom_Click before joinAsync is called.
-            List<Device> micphoins = audioDevice.getLocalMicrophones();
-            foreach (Device d in micphoins)
+            List<Device> microphones = audioDevice.getLocalMicrophones();
+            foreach (Device d in microphones)
             {
                 Trace.WriteLine(d.name);
             }
@@ -500,7 +498,7 @@ namespace AVDTest
             // one.
             if (cams.Count() > 0)
             {
-                List<CameraCapability> dda = videoDevice.getCameraCapabilities(cams[0].videodevice.device.id);
+                List<CameraCapability> capabilities = videoDevice.getCameraCapabilities(cams[0].videodevice.device.id);
             }
 
             List<User> users = musers.getParticipants();
@@ -513,9 +511,9 @@ namespace AVDTest
         #region Room Callback
         private void User_onUserJoinNotify(ref User item)
         {
-            // When isOperememote is set, every remote camera of a newly joined user is published
+            // When isOperateRemote is set, every remote camera of a newly joined user is published
             // by remote command, and that user's microphone is opened the same way.
-            if (isOperememote)
+            if (isOperateRemote)
             {
                 List<Camera> cams = videoDevice.getRemoteCameras(item.userId);
                 foreach (Camera cm in cams)
@@ -546,7 +544,7 @@ namespace AVDTest
                 // mono. The data arrives in Audioexport_audioStreamOut, which appends it to fs,
                 // opened here before the first export.
                 if (null == fs) fs = new FileStream("AudioExport.pcm", FileMode.Create);
-                int re = maudioexport.selectUser4Export(userId, 16000, 1);
+                maudioexport.selectUser4Export(userId, 16000, 1);
             }
 
             // Subscription is done by hand only when automatic subscribe/publish is off. The
@@ -675,7 +673,6 @@ namespace AVDTest
 
         void Chat_OnPublicMessage(cMessage message)
         {
-            string s = message.message;
             Trace.WriteLine(string.Format("Chat_OnPublicMessage= => {0}", message.message));
         }
         void Chat_OnPrivateMessage(cMessage message)
@@ -876,10 +873,7 @@ namespace AVDTest
             // With no local camera there is nothing to publish.
             if (0 == cams.Count) return;
 
-            Camera camera = new Camera();
-            camera.Init();
-            // cams[0] replaces the camera that was just initialised.
-            camera = cams[0];
+            Camera camera = cams[0];
             // The description is set on the copy that gets published, not on the device list.
             camera.videodevice.description = "fddfdfdfdf辅导费大方点";
             mvideo.publishLocalCameraWithDeviceAsync(camera);
@@ -943,14 +937,14 @@ namespace AVDTest
         private void ButtonSubAudio_Click(object sender, RoutedEventArgs e)
         {
             if (null == maudio) return;
-            uint puscount = maudio.getPubAudioUsersCount();
+            uint pubcount = maudio.getPubAudioUsersCount();
             uint subcount = maudio.getSubAudioUsersCount();
-            List<TUserId> dis1 = maudio.getPubAudioUsers();
-            List<TUserId> dis2 = maudio.getSubAudioUsers();
+            List<TUserId> pubUsers = maudio.getPubAudioUsers();
+            List<TUserId> subUsers = maudio.getSubAudioUsers();
             // Subscribes to the first user that publishes audio, if there is one.
-            if (dis1.Count() > 0)
+            if (pubUsers.Count() > 0)
             {
-                string uid = dis1.First().userId;
+                string uid = pubUsers.First().userId;
                 maudio.subscribeAudioAsync(uid);
      
             }
@@ -959,26 +953,25 @@ namespace AVDTest
         private void ButtonUnSubAudio_Click(object sender, RoutedEventArgs e)
         {
             if (null == maudio) return;
-            uint puscount = maudio.getPubAudioUsersCount();
+            uint pubcount = maudio.getPubAudioUsersCount();
             uint subcount = maudio.getSubAudioUsersCount();
-            List<TUserId> dis1 = maudio.getPubAudioUsers();
-            List<TUserId> dis2 = maudio.getSubAudioUsers();
+            List<TUserId> pubUsers = maudio.getPubAudioUsers();
+            List<TUserId> subUsers = maudio.getSubAudioUsers();
             // Unsubscribes from the first subscribed user, if there is one.
-            if (dis2.Count() > 0)
+            if (subUsers.Count() > 0)
             {
-                string uid = dis2.First().userId;
+                string uid = subUsers.First().userId;
                 maudio.unsubscribeAudioAsync(uid);
             }
         }
 
         #region wendangtest
 
-        public static string get_uft8(string unicodeString)
+        public static string get_utf8(string unicodeString)
         {
             UTF8Encoding utf8 = new UTF8Encoding();
             Byte[] encodedBytes = utf8.GetBytes(unicodeString);
-            String decodedString = utf8.GetString(encodedBytes);
-            return decodedString;
+            return utf8.GetString(encodedBytes);
         }
 
         private void Record_click(object sender, RoutedEventArgs e)
@@ -990,8 +983,8 @@ namespace AVDTest
             {
                 int result = 0;
                 string recordPath = "D:/RecordSelfVideo.mp4";
-                recordPath = get_uft8(recordPath);
-                int rec = mlocal.createRecorder(recordPath, recordid, ref result, true);
+                recordPath = get_utf8(recordPath);
+                mlocal.createRecorder(recordPath, recordid, ref result, true);
                 record_loc.Content = "正在录制...";
                 startRecord = true;
 
@@ -1019,8 +1012,7 @@ namespace AVDTest
                 List<ScreenWindow> windows = MScreenRecorder.getScreenWindows();
                 if (windows.Count > 0)
                 {
-                    ScreenWindow window = new ScreenWindow();
-                    window = windows[0];
+                    ScreenWindow window = windows[0];
                     screenRecorder.setRecordedScreen(window);
 
                     // The bitrate passed is 2,457,600 bit/s, which is 2400 * 1024, at 15 fps.
@@ -1066,7 +1058,7 @@ namespace AVDTest
         #region file data
         public void InitData(ref byte[] fdata)
         {
-            FileStream mf; long a; string path;
+            FileStream mf; long length; string path;
             path = @"D:\1-work_中文\avd_sdk\3.0.0\mydata";
             // Without the file, fdata stays null and Refresh_Time sends no file frames.
             if (!File.Exists(path))
@@ -1075,17 +1067,13 @@ namespace AVDTest
             }
             mf = new FileStream(path, FileMode.Open);
 
-            a = mf.Length;//a得到文件大小
+            length = mf.Length;//得到文件大小
             BinaryReader br2 = new BinaryReader(mf);
 
-            byte[] dt = null;
-            // ReadBytes returns an array sized to the bytes it actually read, so dt is replaced
-            // either way. The file length is cast to int.
-            if (a > 0)
-                dt = new byte[a];
-            dt = br2.ReadBytes((int)(a));
+            // ReadBytes returns an array sized to the bytes it actually read. The file length is
+            // cast to int.
+            fdata = br2.ReadBytes((int)length);
             mf.Close();
-            fdata = dt;
 
         }
         #endregion
@@ -1132,8 +1120,6 @@ namespace AVDTest
                 {
                     if (getdata != null)
                     {
-                        int Length = getdata.Length;
-
                         // Sends the whole file buffer as a single frame on every tick, with
                         // rotation 180 and the last flag true. The buffer length must match what
                         // the fourcc, w and h describe.
@@ -1203,12 +1189,12 @@ namespace AVDTest
 
             // The start and stop handlers are attached before the capturer is created, so the
             // capturer holds them from creation onward.
-            fakback.onStart += fakeVideoOnStart;
-            fakback.onStop += fakeVideoOnStop;
+            fakeCallback.onStart += fakeVideoOnStart;
+            fakeCallback.onStop += fakeVideoOnStop;
 
             // The capturer handle is written into fakeVideoHandle. The publish call below and the
             // stop button both rely on that handle.
-            int fakeRe = fakeVideoModule.fakeVideoCapturer_create(ref fakeVideoHandle, VideoFormat.FOURCC_I420, 0, ref fakback);
+            fakeVideoModule.fakeVideoCapturer_create(ref fakeVideoHandle, VideoFormat.FOURCC_I420, 0, ref fakeCallback);
 
             // The fake camera id set here is the one that Button_stopfake_Click later uses to
             // unpublish.
@@ -1313,7 +1299,6 @@ namespace AVDTest
             }
             else
             {
-                Whiteboard vt = board;
                 mwhite.createBoard(board);
                  // A board created from a notification is attached to the win3 panel, in the same
                  // way as a locally built board.
@@ -1395,8 +1380,8 @@ namespace AVDTest
             g_wb.Init();
             g_wb.usetoolbarimg = true;
 
-            uint sceenwidth = (uint)SystemParameters.PrimaryScreenWidth;
-            uint sceenheigth = (uint)SystemParameters.PrimaryScreenHeight;
+            uint screenwidth = (uint)SystemParameters.PrimaryScreenWidth;
+            uint screenheight = (uint)SystemParameters.PrimaryScreenHeight;
 
            
             string userid = musers.getSelfUser().userId;
@@ -1409,18 +1394,18 @@ namespace AVDTest
 
 
             // Clamps the screen size to 800x600. A 1920x1080 screen becomes 800x600 here.
-            sceenwidth = sceenwidth < MainWindow.MAX_WIDTH ? sceenwidth : MainWindow.MAX_WIDTH;
-            sceenheigth = sceenheigth < MainWindow.MAX_HEIGHT ? sceenheigth : MainWindow.MAX_HEIGHT;
+            screenwidth = screenwidth < MainWindow.MAX_WIDTH ? screenwidth : MainWindow.MAX_WIDTH;
+            screenheight = screenheight < MainWindow.MAX_HEIGHT ? screenheight : MainWindow.MAX_HEIGHT;
 
             // Fixes the aspect ratio from the clamped height. For a landscape screen, 600 * 4 / 3
             // = 800. For portrait, 600 * 3 / 4 = 450. Integer division truncates the result.
-            if (sceenwidth > sceenheigth)
+            if (screenwidth > screenheight)
             {
-                sceenwidth = sceenheigth * 4 / 3;
+                screenwidth = screenheight * 4 / 3;
             }
             else
             {
-                sceenwidth = sceenheigth * 3 / 4;
+                screenwidth = screenheight * 3 / 4;
             }
 
             // The board size comes from the win3 panel, not from the values computed above.
@@ -1493,12 +1478,11 @@ namespace AVDTest
             // The file name is appended straight onto the base directory. This relies on that
             // directory string ending with a separator.
             string path_img = System.IO.Path.Combine(path + "hello.jpg");
-            string path_use = path_img;
             // 100 is passed as the capture quality argument.
-            int result = render1.captureImage(path_use, 100);
+            render1.captureImage(path_img, 100);
             // The background goes to the board id held in g_wb, which is the last board built by
             // getWbinfo.
-            mwhite.setBackground(g_wb.boardId, path_use);
+            mwhite.setBackground(g_wb.boardId, path_img);
         }
 
         #endregion

@@ -54,8 +54,8 @@ namespace AVDTest.Tests
                 w.maudio.onSubscribeResult += (r, uid) => results.Add(r + " " + uid);
 
                 // ButtonSubAudio_Click
-                List<TUserId> dis1 = w.maudio.getPubAudioUsers();
-                if (dis1.Count() > 0) w.maudio.subscribeAudioAsync(dis1.First().userId);
+                List<TUserId> pubUsers = w.maudio.getPubAudioUsers();
+                if (pubUsers.Count() > 0) w.maudio.subscribeAudioAsync(pubUsers.First().userId);
 
                 Assert.Equal(new[] { "0 rtsp_user1" }, results);
                 Assert.Equal(new[] { "rtsp_user1" }, Ids(w.maudio.getSubAudioUsers()));
@@ -74,8 +74,8 @@ namespace AVDTest.Tests
                 w.maudio.onUnsubscribeResult += (r, uid) => results.Add(r + " " + uid);
 
                 // ButtonUnSubAudio_Click
-                List<TUserId> dis2 = w.maudio.getSubAudioUsers();
-                if (dis2.Count() > 0) w.maudio.unsubscribeAudioAsync(dis2.First().userId);
+                List<TUserId> subUsers = w.maudio.getSubAudioUsers();
+                if (subUsers.Count() > 0) w.maudio.unsubscribeAudioAsync(subUsers.First().userId);
 
                 Assert.Equal(new[] { "0 rtsp_user1" }, results);
                 Assert.Empty(w.maudio.getSubAudioUsers());

@@ -28,9 +28,9 @@ namespace AVDTest.Tests
                 Assert.Equal(new[] { 0 }, w.joinResults);
                 Assert.Equal(new[] { "test_001" }, w.users.Select(u => u.userId));
                 Assert.Equal("用户1", Utils.GetUtf8String(w.users[0].userName));
-                Assert.Equal("Stand-in Microphone", w.micphoins.Single().name);
+                Assert.Equal("Stand-in Microphone", w.microphones.Single().name);
                 Assert.Equal("camera_1,camera_2", string.Join(",", w.cams.Select(c => c.videodevice.device.id)));
-                Assert.Equal(new uint[] { 640, 1280 }, w.dda.Select(c => c.width));
+                Assert.Equal(new uint[] { 640, 1280 }, w.capabilities.Select(c => c.width));
                 Assert.Empty(w.campubs);
                 Assert.Equal(1u, UsersCount(w.roomId));
             }

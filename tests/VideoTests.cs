@@ -168,12 +168,12 @@ namespace AVDTest.Tests
             {
                 var events = new List<string>();
                 FakeVideo fakeVideoModule = new FakeVideo();
-                AVDFakeVideo_Callback fakback = new AVDFakeVideo_Callback();
+                AVDFakeVideo_Callback fakeCallback = new AVDFakeVideo_Callback();
                 int fakeVideoHandle = 0;
                 // Button_import_Click
-                fakback.onStart += () => { events.Add("start"); return true; };
-                fakback.onStop += () => events.Add("stop");
-                Assert.Equal(0, fakeVideoModule.fakeVideoCapturer_create(ref fakeVideoHandle, VideoFormat.FOURCC_I420, 0, ref fakback));
+                fakeCallback.onStart += () => { events.Add("start"); return true; };
+                fakeCallback.onStop += () => events.Add("stop");
+                Assert.Equal(0, fakeVideoModule.fakeVideoCapturer_create(ref fakeVideoHandle, VideoFormat.FOURCC_I420, 0, ref fakeCallback));
                 // initFakeCame；内存先清零（AllocHGlobal 不清零，Mono 读到非 UTF-8 字节会抛异常）
                 IntPtr camptr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(CCamera)));
                 Marshal.Copy(new byte[Marshal.SizeOf(typeof(CCamera))], 0, camptr, Marshal.SizeOf(typeof(CCamera)));
@@ -197,7 +197,7 @@ namespace AVDTest.Tests
                 Assert.Equal(new[] { "start", "stop" }, events);
                 Assert.Equal(0, fakeVideoHandle);
                 Assert.Empty(w.mvideo.getPublishedCameras());
-                GC.KeepAlive(fakback);
+                GC.KeepAlive(fakeCallback);
 
                 // 回调结构留空时，FakeVideo 的 onStart、onStop 事件触发
                 FakeVideo byEvents = new FakeVideo();

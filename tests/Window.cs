@@ -36,9 +36,9 @@ namespace AVDTest.Tests
         public readonly List<string> exported = new List<string>();
 
         public readonly List<int> joinResults = new List<int>();
-        public List<Device> micphoins;
+        public List<Device> microphones;
         public List<Camera> cams;
-        public List<CameraCapability> dda;
+        public List<CameraCapability> capabilities;
         public List<User> users;
         public List<Camera> campubs;
 
@@ -91,9 +91,9 @@ namespace AVDTest.Tests
         {
             joinResults.Add(result);
             if (0 != result) return;
-            micphoins = audioDevice.getLocalMicrophones();
+            microphones = audioDevice.getLocalMicrophones();
             cams = videoDevice.getLocalCameras();
-            if (cams.Count > 0) dda = videoDevice.getCameraCapabilities(cams[0].videodevice.device.id);
+            if (cams.Count > 0) capabilities = videoDevice.getCameraCapabilities(cams[0].videodevice.device.id);
             users = musers.getParticipants();
             campubs = mvideo.getPublishedCameras();
         }
